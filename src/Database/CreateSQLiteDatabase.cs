@@ -29,7 +29,7 @@ namespace ValbeRio.Database
 
             try
             {
-                string filePath = Environment.ExpandEnvironmentVariables(@"%AppData%\EasyInvoice\Database");
+                string filePath = Environment.ExpandEnvironmentVariables(@"%AppData%\ZallaNix\Database");
                 if (!Directory.Exists(filePath))
                 {
                     Directory.CreateDirectory(filePath);

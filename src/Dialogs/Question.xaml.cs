@@ -36,7 +36,7 @@ namespace ValbeRio
 
         private void Hyperlink_Click_MSAccess(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://vendor-site.example/?utm_source=ZallaNix_App");
+            Process.Start(new ProcessStartInfo("https://vendor-site.example/?utm_source=ZallaNix_App") { UseShellExecute = true });
             this.Close();
         }
 

@@ -1,5 +1,4 @@
 using ValbeRio.Dialogs;
-using ValbeRio.Ecr;
 using ValbeRio.POSales;
 using ValbeRio.Properties;
 using System;

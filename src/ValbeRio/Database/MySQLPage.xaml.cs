@@ -265,7 +265,7 @@ namespace ValbeRio.Database
 
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("https://www.mysql.com/downloads/");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.mysql.com/downloads/") { UseShellExecute = true });
         }
 
         private void txtPassword_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)

@@ -133,7 +133,7 @@ namespace ValbeRio.Database
 
         private void restartApplication()
         {
-            System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+            System.Diagnostics.Process.Start(Environment.ProcessPath);
             Application.Current.Shutdown();
         }
 

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using HandyControl.Controls;
 using ValbeRio.Dialogs;
-using ValbeRio.Model;
 using ValbeRio.Database;
 using System.Data;
 using System;
@@ -14,7 +13,6 @@ using System.Data;
 using System.Linq;
 using Input = System.Windows.Input;
 using MsgBox = ValbeRio.Dialogs.MyMessageBox;
-using ExtendedSystemObjects;
 using System.Windows.Threading;
 using HandyControl.Data;
 

@@ -5,7 +5,6 @@ using System.Windows.Navigation;
 using System.Linq;
 using Input = System.Windows.Input;
 using MsgBox = ValbeRio.Dialogs.MyMessageBox;
-using ExtendedSystemObjects;
 using System.Windows.Threading;
 using System.Data.SQLite;
 using HandyControl.Controls;

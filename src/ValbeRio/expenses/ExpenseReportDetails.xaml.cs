@@ -1,5 +1,3 @@
-using ValbeRio.Controls;
-using ValbeRio.Debt;
 using ValbeRio.Dialogs;
 using HandyControl.Controls;
 using HandyControl.Data;
