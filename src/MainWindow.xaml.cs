@@ -15,7 +15,7 @@ namespace ValbeRio
     public partial class MainWindow : Window
     {
         public static string ActiveUser = "Uknown";
-        public static string Currency = "";
+        public static string Currency = "$";
         public static string MaxDayToRefund = "0";
         public static string PaperSize = "A4";
         public static string ThermalSize = "80";
@@ -33,6 +33,7 @@ namespace ValbeRio
         public MainWindow(DataRow user)
         {
             InitializeComponent();
+            Allow(btnPOS, user, "AccessPOS");
             Allow(btnCustomers, user, "AccessCustomers");
             Allow(btnRevenue, user, "AccessRevenue");
             txtUser.Text = user["UserFullName"] + " (" + ActiveUser + ")";
@@ -70,6 +71,7 @@ namespace ValbeRio
             tabAreas.Visibility = tabAreas.HasItems ? Visibility.Visible : Visibility.Collapsed;
         }
 
+        private void POS_Click(object sender, RoutedEventArgs e) => OpenTab("Point of Sale", () => new PO());
         private void Customers_Click(object sender, RoutedEventArgs e) => OpenTab("Customers", () => new Customers.CustomersPage());
         private void Revenue_Click(object sender, RoutedEventArgs e) => OpenTab("Revenue", () => new Revenue.RevenueConfigPage());
         private void UserSettings_Click(object sender, RoutedEventArgs e) => OpenTab("Settings", () => new User.UserSettings());

@@ -90,9 +90,9 @@ namespace ValbeRio.Invoices
             printStackPanel.Children.Add(end);
 
             PrintDialog printdDlgExt = new PrintDialog();
-            if (!string.IsNullOrEmpty(Settings.Default.DBFile))
+            if (!string.IsNullOrEmpty(Settings.Default.UsePrinter))
             {
-                printdDlgExt.PrintQueue = new PrintQueue(new PrintServer(), Settings.Default.DBFile);
+                printdDlgExt.PrintQueue = new PrintQueue(new PrintServer(), Settings.Default.UsePrinter);
             }
             try
             {

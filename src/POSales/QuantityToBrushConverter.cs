@@ -9,7 +9,7 @@ namespace ValbeRio
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is int quantity)
+            if (int.TryParse(value?.ToString(), out int quantity))
             {
                 if (quantity < 10)
                 {

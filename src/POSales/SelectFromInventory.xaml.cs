@@ -64,6 +64,7 @@ namespace ValbeRio
 	                tblinventory.ItemTax, 
 	                tblinventory.ItemNetSales,
 	                tblinventory.ItemCost,
+	                tblinventory.ItemVendorName,
 	                tblinventory.ItemQty - ifnull(Sum(tblpos.ItemQty),0) AS ItemAvlQty 
                 FROM 
 	                tblinventory 

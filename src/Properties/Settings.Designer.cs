@@ -119,5 +119,17 @@ namespace ValbeRio.Properties {
                 this["UsePrinter"] = value;
             }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string QrSigningKey {
+            get {
+                return ((string)(this["QrSigningKey"]));
+            }
+            set {
+                this["QrSigningKey"] = value;
+            }
+        }
     }
 }

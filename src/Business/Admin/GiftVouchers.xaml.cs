@@ -250,13 +250,13 @@ namespace ValbeRio.Admin
 
             PrintDialog print_dlg = new PrintDialog();
 
-            if (!string.IsNullOrEmpty(Properties.Settings.Default.DBFile))
+            if (!string.IsNullOrEmpty(Properties.Settings.Default.UsePrinter))
             {
                 // reading printers
                 PrintServer ps = new PrintServer();
 
                 // select the configured printer
-                PrintQueue pq = new PrintQueue(ps, Properties.Settings.Default.DBFile);
+                PrintQueue pq = new PrintQueue(ps, Properties.Settings.Default.UsePrinter);
 
                 print_dlg.PrintQueue = pq;
             }
