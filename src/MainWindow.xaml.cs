@@ -36,6 +36,7 @@ namespace ValbeRio
             Allow(btnPOS, user, "AccessPOS");
             Allow(btnCustomers, user, "AccessCustomers");
             Allow(btnRevenue, user, "AccessRevenue");
+            Allow(btnAdmin, user, "AccessAdmin");
             txtUser.Text = user["UserFullName"] + " (" + ActiveUser + ")";
             idleTimer.Tick += IdleTimer_Tick;
         }
@@ -74,6 +75,7 @@ namespace ValbeRio
         private void POS_Click(object sender, RoutedEventArgs e) => OpenTab("Point of Sale", () => new PO());
         private void Customers_Click(object sender, RoutedEventArgs e) => OpenTab("Customers", () => new Customers.CustomersPage());
         private void Revenue_Click(object sender, RoutedEventArgs e) => OpenTab("Revenue", () => new Revenue.RevenueConfigPage());
+        private void Admin_Click(object sender, RoutedEventArgs e) => OpenTab("Admin", () => new Admin.Admin());
         private void UserSettings_Click(object sender, RoutedEventArgs e) => OpenTab("Settings", () => new User.UserSettings());
         private void About_Click(object sender, RoutedEventArgs e) => new AboutPOSLite { Owner = this }.ShowDialog();
         private void Help_Click(object sender, RoutedEventArgs e) => new Question { Owner = this }.ShowDialog();

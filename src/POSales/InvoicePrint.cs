@@ -22,6 +22,7 @@ namespace ValbeRio.POSales
     class InvoiceLayout
     {
         public readonly DataRow Company, Invoice;
+        private readonly object logo;
         public readonly DataRow[] Items;
         private readonly string fop;
 
@@ -30,7 +31,9 @@ namespace ValbeRio.POSales
             Strings.Culture = new CultureInfo(Properties.Settings.Default.Language);
             int branch = string.IsNullOrEmpty(Properties.Settings.Default.DefaultBranch) ? 1 : int.Parse(Properties.Settings.Default.DefaultBranch);
             string no = invNo.Replace("'", "''");
-            Company = DoSql.ExecuteReader($"SELECT * FROM tblcompany WHERE CoID={branch};").Rows[0];
+            DataTable company = DoSql.ExecuteReader("SELECT * FROM tblcompany;");
+            Company = company.Select($"CoID = {branch}")[0];
+            logo = company.Select("CoID = 1")[0]["CoLogo"];
             Invoice = DoSql.ExecuteReader($"SELECT * FROM tblposmain WHERE InvNo='{no}';").Rows[0];
             Items = DoSql.ExecuteReader($"SELECT * FROM tblpos WHERE ItemInv='{no}';").Select();
             this.fop = fop ?? Invoice["InvFOP"].ToString();
@@ -46,14 +49,14 @@ namespace ValbeRio.POSales
             var panel = new StackPanel();
             if (MainWindow.PrintHeader == "1")
             {
-                if (Company["CoLogo"] is byte[] logo && logo.Length > 0)
+                if (logo is byte[] image && image.Length > 0)
                 {
-                    var image = new BitmapImage();
-                    image.BeginInit();
-                    image.CacheOption = BitmapCacheOption.OnLoad;
-                    image.StreamSource = new MemoryStream(logo);
-                    image.EndInit();
-                    panel.Children.Add(new Image { Source = image, MaxHeight = 80, HorizontalAlignment = compact ? HorizontalAlignment.Center : HorizontalAlignment.Left });
+                    var bitmap = new BitmapImage();
+                    bitmap.BeginInit();
+                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmap.StreamSource = new MemoryStream(image);
+                    bitmap.EndInit();
+                    panel.Children.Add(new Image { Source = bitmap, MaxHeight = 80, HorizontalAlignment = compact ? HorizontalAlignment.Center : HorizontalAlignment.Left });
                 }
                 TextAlignment align = compact ? TextAlignment.Center : TextAlignment.Left;
                 panel.Children.Add(Text(Company["CoName"].ToString(), 14, true, align));
