@@ -34,6 +34,7 @@ namespace ValbeRio
         {
             InitializeComponent();
             Allow(btnPOS, user, "AccessPOS");
+            Allow(btnInvoices, user, "AccessInvoices");
             Allow(btnCustomers, user, "AccessCustomers");
             Allow(btnRevenue, user, "AccessRevenue");
             Allow(btnAdmin, user, "AccessAdmin");
@@ -73,6 +74,7 @@ namespace ValbeRio
         }
 
         private void POS_Click(object sender, RoutedEventArgs e) => OpenTab("Point of Sale", () => new PO());
+        private void Invoices_Click(object sender, RoutedEventArgs e) => OpenTab("Invoices", () => new Invoices.InvoicesPage());
         private void Customers_Click(object sender, RoutedEventArgs e) => OpenTab("Customers", () => new Customers.CustomersPage());
         private void Revenue_Click(object sender, RoutedEventArgs e) => OpenTab("Revenue", () => new Revenue.RevenueConfigPage());
         private void Admin_Click(object sender, RoutedEventArgs e) => OpenTab("Admin", () => new Admin.Admin());
