@@ -35,6 +35,8 @@ namespace ValbeRio
             InitializeComponent();
             Allow(btnPOS, user, "AccessPOS");
             Allow(btnInvoices, user, "AccessInvoices");
+            Allow(btnInventory, user, "AccessInventory");
+            Allow(btnOrders, user, "AccessOrders");
             Allow(btnCustomers, user, "AccessCustomers");
             Allow(btnRevenue, user, "AccessRevenue");
             Allow(btnAdmin, user, "AccessAdmin");
@@ -75,6 +77,8 @@ namespace ValbeRio
 
         private void POS_Click(object sender, RoutedEventArgs e) => OpenTab("Point of Sale", () => new PO());
         private void Invoices_Click(object sender, RoutedEventArgs e) => OpenTab("Invoices", () => new Invoices.InvoicesPage());
+        private void Inventory_Click(object sender, RoutedEventArgs e) => OpenTab("Inventory", () => new Inventory.Inventory());
+        private void Orders_Click(object sender, RoutedEventArgs e) => OpenTab("Orders", () => new Orders.OrdersPage());
         private void Customers_Click(object sender, RoutedEventArgs e) => OpenTab("Customers", () => new Customers.CustomersPage());
         private void Revenue_Click(object sender, RoutedEventArgs e) => OpenTab("Revenue", () => new Revenue.RevenueConfigPage());
         private void Admin_Click(object sender, RoutedEventArgs e) => OpenTab("Admin", () => new Admin.Admin());
