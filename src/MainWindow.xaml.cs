@@ -37,6 +37,7 @@ namespace ValbeRio
             Allow(btnInvoices, user, "AccessInvoices");
             Allow(btnInventory, user, "AccessInventory");
             Allow(btnOrders, user, "AccessOrders");
+            Allow(btnExpenses, user, "AccessExpenses");
             Allow(btnCustomers, user, "AccessCustomers");
             Allow(btnRevenue, user, "AccessRevenue");
             Allow(btnAdmin, user, "AccessAdmin");
@@ -79,6 +80,7 @@ namespace ValbeRio
         private void Invoices_Click(object sender, RoutedEventArgs e) => OpenTab("Invoices", () => new Invoices.InvoicesPage());
         private void Inventory_Click(object sender, RoutedEventArgs e) => OpenTab("Inventory", () => new Inventory.Inventory());
         private void Orders_Click(object sender, RoutedEventArgs e) => OpenTab("Orders", () => new Orders.OrdersPage());
+        private void Expenses_Click(object sender, RoutedEventArgs e) => OpenTab("Expenses", () => new Expenses.ExpensesPage());
         private void Customers_Click(object sender, RoutedEventArgs e) => OpenTab("Customers", () => new Customers.CustomersPage());
         private void Revenue_Click(object sender, RoutedEventArgs e) => OpenTab("Revenue", () => new Revenue.RevenueConfigPage());
         private void Admin_Click(object sender, RoutedEventArgs e) => OpenTab("Admin", () => new Admin.Admin());

@@ -168,7 +168,7 @@ namespace ValbeRio.Expenses
                 }
 
                 // read file
-                _ = Process.Start(directory + fileName);
+                _ = Process.Start(new ProcessStartInfo(directory + fileName) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
