@@ -66,6 +66,11 @@ namespace ValbeRio
             new DatabaseFile { Owner = this }.ShowDialog();
         }
 
+        private void Forgot_Click(object sender, RoutedEventArgs e)
+        {
+            new ResetPassword.MainResetWin { Owner = this }.ShowDialog();
+        }
+
         private string HashPassword(string password)
         {
             using (SHA256 sha256 = SHA256.Create())
