@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Data;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -43,6 +44,7 @@ namespace ValbeRio
             Allow(btnAdmin, user, "AccessAdmin");
             txtUser.Text = user["UserFullName"] + " (" + ActiveUser + ")";
             idleTimer.Tick += IdleTimer_Tick;
+            ((INotifyCollectionChanged)tabAreas.Items).CollectionChanged += (s, e) => ShowTabs();
         }
 
         private static void Allow(UIElement button, DataRow user, string access)
@@ -68,7 +70,6 @@ namespace ValbeRio
                 tabAreas.Items.Add(open);
             }
             tabAreas.SelectedItem = open;
-            ShowTabs();
         }
 
         private void ShowTabs()
