@@ -20,9 +20,7 @@ namespace ValbeRio.Expenses
 
         private void ShowData(string term)
         {
-            string column = ((ComboBoxItem)cmbSearch.SelectedItem).Tag.ToString();
-            string escaped = Properties.Settings.Default.DBType == "SQLite" ? term.Replace("'", "''") : MySql.Data.MySqlClient.MySqlHelper.EscapeString(term);
-            string where = string.IsNullOrEmpty(term) ? "" : $" WHERE {column} LIKE '%{escaped}%'";
+            string where = SearchFilter.Where(cmbSearch, term);
             DataTable dt = DoSql.ExecuteReader($"SELECT ReportID, ExpenseCode, ReportDate, BusinessPurpose, Status, TotalExpenses FROM tblexpenses{where} ORDER BY ReportID DESC;");
             if (dt == null)
                 return;

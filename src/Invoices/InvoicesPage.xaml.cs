@@ -20,9 +20,7 @@ namespace ValbeRio.Invoices
 
         private void ShowData(string term)
         {
-            string column = ((ComboBoxItem)cmbSearch.SelectedItem).Tag.ToString();
-            string escaped = Properties.Settings.Default.DBType == "SQLite" ? term.Replace("'", "''") : MySql.Data.MySqlClient.MySqlHelper.EscapeString(term);
-            string where = string.IsNullOrEmpty(term) ? "" : $" WHERE {column} LIKE '%{escaped}%'";
+            string where = SearchFilter.Where(cmbSearch, term);
             DataTable dt = DoSql.ExecuteReader($"SELECT * FROM tblposmain{where} ORDER BY InvID DESC;");
             if (dt != null)
                 dgInvoices.ItemsSource = dt.DefaultView;
