@@ -10,7 +10,7 @@ namespace ValbeRio.Activation {
     public partial class ActivationWindow : Window {
         public ActivationWindow() {
             InitializeComponent();
-            int orders = DoSql.ExecuteScalar<int>($@"SELECT COUNT(DISTINCT ItemInv) as distinct_count FROM tblPos;");
+            int orders = DoSql.ExecuteScalar<int>($@"SELECT COUNT(DISTINCT ItemInv) as distinct_count FROM tblpos;");
             DialogFrame.Navigate(new TrialPage(orders));
         }
 

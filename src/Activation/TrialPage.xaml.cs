@@ -13,7 +13,7 @@ namespace ValbeRio.Activation {
         }
 
         private void Page_Loaded(object sender, RoutedEventArgs e) {
-            int value = DoSql.ExecuteScalar<int>($@"SELECT COUNT(DISTINCT ItemInv) as distinct_count FROM tblPos;");
+            int value = DoSql.ExecuteScalar<int>($@"SELECT COUNT(DISTINCT ItemInv) as distinct_count FROM tblpos;");
             txtMessage.Text = txtMessage.Text.Replace("X", orders.ToString());
         }
 

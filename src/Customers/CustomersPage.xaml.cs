@@ -169,12 +169,12 @@ public partial class CustomersPage : Page
         // Export data
         if (Properties.Settings.Default.DBType == "MySQL")
         {
-            bool success = ExcelDbHelper.ExportTableToExcel_MySql("tblCustomers");
+            bool success = ExcelDbHelper.ExportTableToExcel_MySql("tblcustomers");
             ShowMessage(success, "Export");
         }
         else if (Properties.Settings.Default.DBType == "SQLite")
         {
-            bool success = ExcelDbHelper.ExportTableToExcel_SQLite("tblCustomers");
+            bool success = ExcelDbHelper.ExportTableToExcel_SQLite("tblcustomers");
             ShowMessage(success, "Export");
         }
     }
@@ -184,13 +184,13 @@ public partial class CustomersPage : Page
         // Import data
         if (Properties.Settings.Default.DBType == "MySQL")
         {
-            bool success = ExcelDbHelper.ImportExcelToTable_MySql("tblCustomers");
+            bool success = ExcelDbHelper.ImportExcelToTable_MySql("tblcustomers");
             ShowMessage(success, "Import");
             btnShowAll_Click(sender, e); // Refresh the view after import
         }
         else if (Properties.Settings.Default.DBType == "SQLite")
         {
-            bool success = ExcelDbHelper.ImportExcelToTable_SQLite("tblCustomers");
+            bool success = ExcelDbHelper.ImportExcelToTable_SQLite("tblcustomers");
             ShowMessage(success, "Import");
             btnShowAll_Click(sender, e); // Refresh the view after import
         }

@@ -103,7 +103,7 @@ namespace ValbeRio.Inventory
             btnBack_Click(sender, e);
         }
 
-        private static string Sql(string value) => value.Trim().Replace("'", "''");
+        private static string Sql(string value) => Inventory.EscapeSql(value.Trim());
 
         private void btnBack_Click(object sender, RoutedEventArgs e)
         {

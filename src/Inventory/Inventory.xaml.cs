@@ -25,7 +25,7 @@ namespace ValbeRio.Inventory
             LoadData();
         }
 
-        private static string EscapeSql(string value)
+        internal static string EscapeSql(string value)
         {
             if (value == null)
                 return value;
@@ -214,12 +214,12 @@ namespace ValbeRio.Inventory
         {
             if (Properties.Settings.Default.DBType == "MySQL")
             {
-                bool export = ExcelDbHelper.ExportTableToExcel_MySql("tblInventory");
+                bool export = ExcelDbHelper.ExportTableToExcel_MySql("tblinventory");
                 ShowMessage(export, "Export");
             }
             else if (Properties.Settings.Default.DBType == "SQLite")
             {
-                bool export = ExcelDbHelper.ExportTableToExcel_SQLite("tblInventory");
+                bool export = ExcelDbHelper.ExportTableToExcel_SQLite("tblinventory");
                 ShowMessage(export, "Export");
             }
         }
@@ -228,13 +228,13 @@ namespace ValbeRio.Inventory
         {
             if (Properties.Settings.Default.DBType == "MySQL")
             {
-                bool import = ExcelDbHelper.ImportExcelToTable_MySql("tblInventory");
+                bool import = ExcelDbHelper.ImportExcelToTable_MySql("tblinventory");
                 ShowMessage(import, "Import");
                 LoadData();
             }
             else if (Properties.Settings.Default.DBType == "SQLite")
             {
-                bool import = ExcelDbHelper.ImportExcelToTable_SQLite("tblInventory");
+                bool import = ExcelDbHelper.ImportExcelToTable_SQLite("tblinventory");
                 ShowMessage(import, "Import");
                 LoadData();
             }

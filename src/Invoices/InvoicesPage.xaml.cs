@@ -50,7 +50,7 @@ namespace ValbeRio.Invoices
             if (!(dgInvoices.SelectedItem is DataRowView row))
                 return;
             string invNo = row["InvNo"].ToString();
-            DataTable items = DoSql.ExecuteReader("SELECT * FROM tblpos WHERE ItemInv = '" + invNo.Replace("'", "''") + "';");
+            DataTable items = DoSql.ExecuteReader("SELECT * FROM tblpos WHERE ItemInv = '" + Inventory.Inventory.EscapeSql(invNo) + "';");
             items.Columns.Add("RefundQty");
             foreach (DataRow item in items.Rows)
                 item["RefundQty"] = 0;

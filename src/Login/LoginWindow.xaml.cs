@@ -30,7 +30,7 @@ namespace ValbeRio
                 ShowError("Username and password are required.");
                 return;
             }
-            DataTable dt = DoSql.ExecuteReader("SELECT * FROM tblusers WHERE Username='" + txtUsername.Text.Trim().Replace("'", "''") + "';");
+            DataTable dt = DoSql.ExecuteReader("SELECT * FROM tblusers WHERE Username='" + Inventory.Inventory.EscapeSql(txtUsername.Text.Trim()) + "';");
             if (dt == null || dt.Rows.Count != 1 || dt.Rows[0]["UserPassword"].ToString() != HashPassword(txtPassword.Password))
             {
                 ShowError("Wrong username or password.");

@@ -34,7 +34,7 @@ namespace ValbeRio
         /// <summary>Adds qty of the item to its line (a negative qty deducts); a line that reaches zero goes.</summary>
         public void AddItem(string upc, int qty)
         {
-            DataTable dt = DoSql.ExecuteReader($"SELECT * FROM tblinventory WHERE ItemUPC='{upc.Replace("'", "''")}';");
+            DataTable dt = DoSql.ExecuteReader($"SELECT * FROM tblinventory WHERE ItemUPC='{Inventory.Inventory.EscapeSql(upc)}';");
             if (dt == null || dt.Rows.Count == 0)
             {
                 Growl.Warning(new GrowlInfo { Message = $"Item {upc} was not found in the inventory.", WaitTime = 3 });
@@ -164,7 +164,7 @@ namespace ValbeRio
         {
             if (!dgInvoice.HasItems)
                 return;
-            if (!CheckLicense.isActivated)
+            if (!LicenseManager.IsActivated())
             {
                 var buyApp = new BuyApp(DoSql.ExecuteScalar<int>("SELECT COUNT(DISTINCT ItemInv) FROM tblpos;")) { Owner = Window.GetWindow(this) };
                 buyApp.ShowDialog();
@@ -174,7 +174,7 @@ namespace ValbeRio
 
             string customer = string.IsNullOrWhiteSpace(txtCustomer.Text) ? "-" : txtCustomer.Text.Trim();
             string customerID = "", contact = "";
-            DataTable found = DoSql.ExecuteReader($"SELECT * FROM tblcustomers WHERE Name='{customer.Replace("'", "''")}';");
+            DataTable found = DoSql.ExecuteReader($"SELECT * FROM tblcustomers WHERE Name='{Inventory.Inventory.EscapeSql(customer)}';");
             if (found != null && found.Rows.Count > 0)
             {
                 customerID = found.Rows[0]["Id"].ToString();

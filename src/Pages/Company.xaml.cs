@@ -414,13 +414,13 @@ namespace ValbeRio
         {
             if (ValbeRio.Properties.Settings.Default.DBType == "MySQL")
             {
-                bool success = ExcelDbHelper.ExportTableToExcel_MySql("tblCompany");
+                bool success = ExcelDbHelper.ExportTableToExcel_MySql("tblcompany");
                 ShowMessage(success, "Export");
             }
             else
                 if (ValbeRio.Properties.Settings.Default.DBType == "SQLite")
             {
-                bool success = ExcelDbHelper.ExportTableToExcel_SQLite("tblCompany");
+                bool success = ExcelDbHelper.ExportTableToExcel_SQLite("tblcompany");
                 ShowMessage(success, "Export");
             }
         }
@@ -430,14 +430,14 @@ namespace ValbeRio
             LoadLogo = false;
             if (ValbeRio.Properties.Settings.Default.DBType == "MySQL")
             {
-                bool success = ExcelDbHelper.ImportExcelToTable_MySql("tblCompany");
+                bool success = ExcelDbHelper.ImportExcelToTable_MySql("tblcompany");
                 ShowMessage(success, "Import");
                 LoadData();
             }
 
             else if (ValbeRio.Properties.Settings.Default.DBType == "SQLite")
             {
-                bool success = ExcelDbHelper.ImportExcelToTable_SQLite("tblCompany");
+                bool success = ExcelDbHelper.ImportExcelToTable_SQLite("tblcompany");
                 ShowMessage(success, "Import");
                 LoadData();
             }

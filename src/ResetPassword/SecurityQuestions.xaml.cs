@@ -17,7 +17,7 @@ namespace ValbeRio.ResetPassword
 
         private void btnShow_Click(object sender, RoutedEventArgs e)
         {
-            DataTable dt = DoSql.ExecuteReader($"SELECT * FROM tblusers WHERE Username='{txtUsername.Text.Trim().Replace("'", "''")}';");
+            DataTable dt = DoSql.ExecuteReader($"SELECT * FROM tblusers WHERE Username='{Inventory.Inventory.EscapeSql(txtUsername.Text.Trim())}';");
             if (dt == null || dt.Rows.Count != 1)
             {
                 NavigationService.Navigate(new ResetMessage("No data exists for the given username"));

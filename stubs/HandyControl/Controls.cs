@@ -13,21 +13,36 @@ namespace HandyControl.Controls
 {
     public class TextBox : System.Windows.Controls.TextBox { }
     public class ComboBox : System.Windows.Controls.ComboBox { }
-    public class DatePicker : System.Windows.Controls.DatePicker { }
+    public class DatePicker : System.Windows.Controls.DatePicker { public DatePicker() { Language = Tools.ConfigHelper.Instance.Language; } }
 
-    /// <summary>WPF's PasswordBox is sealed, so this wraps one.</summary>
+    /// <summary>WPF's PasswordBox is sealed, so this wraps one, with its InfoElement.Title above it.</summary>
     public class PasswordBox : Border
     {
         private readonly System.Windows.Controls.PasswordBox box = new System.Windows.Controls.PasswordBox();
-        public PasswordBox() { Child = box; }
+        private readonly TextBlock title = new TextBlock { Margin = new Thickness(0, 0, 0, 2), Visibility = Visibility.Collapsed };
+        public PasswordBox()
+        {
+            var panel = new DockPanel();
+            DockPanel.SetDock(title, Dock.Top);
+            panel.Children.Add(title);
+            panel.Children.Add(box);
+            Child = panel;
+        }
+        internal void ShowTitle(string text)
+        {
+            title.Text = text;
+            title.Visibility = text == null ? Visibility.Collapsed : Visibility.Visible;
+        }
         public string Password { get => box.Password; set => box.Password = value; }
         public new bool Focus() => box.Focus();
     }
 
+    /// <summary>Title and Placeholder are drawn by the hc:TextBox and hc:ComboBox templates in Themes/Theme.xaml, and by PasswordBox.</summary>
     public static class InfoElement
     {
         public static readonly DependencyProperty PlaceholderProperty = DependencyProperty.RegisterAttached("Placeholder", typeof(string), typeof(InfoElement));
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.RegisterAttached("Title", typeof(string), typeof(InfoElement));
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.RegisterAttached("Title", typeof(string), typeof(InfoElement),
+            new PropertyMetadata(null, (d, e) => (d as PasswordBox)?.ShowTitle((string)e.NewValue)));
         public static string GetPlaceholder(DependencyObject d) => (string)d.GetValue(PlaceholderProperty);
         public static void SetPlaceholder(DependencyObject d, string value) => d.SetValue(PlaceholderProperty, value);
         public static string GetTitle(DependencyObject d) => (string)d.GetValue(TitleProperty);
@@ -77,7 +92,6 @@ namespace HandyControl.Controls
         public static void Info(GrowlInfo info) => Show(info, Brushes.SteelBlue);
         public static void Success(string message, string token = "") => Success(new GrowlInfo { Message = message });
         public static void Error(string message, string token = "") => Error(new GrowlInfo { Message = message });
-        public static void Warning(string message, string token = "") => Warning(new GrowlInfo { Message = message });
         public static void Info(string message, string token = "") => Info(new GrowlInfo { Message = message });
 
         private static void Show(GrowlInfo info, Brush background)

@@ -204,7 +204,7 @@ namespace ValbeRio
 				ItemCode  VARCHAR(50),
 				ItemUPC   VARCHAR(50) NOT NULL,
 				ItemDescription   TEXT NOT NULL,
-				ItemAttribute VARCHAR(50),
+				ItemAttribute VARCHAR(100),
 				ItemSize  VARCHAR(50),
 				ItemQty   INTEGER NOT NULL,
 				ItemRefundedQty   INTEGER NOT NULL,
@@ -240,7 +240,7 @@ namespace ValbeRio
 				InvCreatedBy	VARCHAR(100) NOT NULL,
 				InvRefundVoucher VARCHAR(50),
 				InvRefundVoucherAmount	DOUBLE NOT NULL,
-				InvFOP	VARCHAR(50),
+				InvFOP	TEXT,
 				PRIMARY KEY(InvID));";
             return sql;
         }

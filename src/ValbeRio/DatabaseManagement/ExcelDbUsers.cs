@@ -87,7 +87,7 @@ namespace ValbeRio
                             {
                                 // Create the insert query with only available columns
                                 using (var cmd = new SQLiteCommand(
-                                    $"INSERT OR IGNORE INTO tblUsers (UserPassword, {string.Join(", ", headers)}, PaperSize, ThermalSize, PrintHeader, PrintFooter) " +
+                                    $"INSERT OR IGNORE INTO tblusers (UserPassword, {string.Join(", ", headers)}, PaperSize, ThermalSize, PrintHeader, PrintFooter) " +
                                     $"VALUES ('{HashPassword("abc123")}', {string.Join(",", headers.Select(c => "@" + c))}, 'A4', '79', 1, 1)", conn))
                                 {
                                     // Add parameters with strong typing
@@ -188,7 +188,7 @@ namespace ValbeRio
                             {
                                 // Create the insert query with only available columns
                                 using (var cmd = new MySqlCommand(
-                                    $"INSERT IGNORE INTO tblUsers ({string.Join(", ", headers.Select(c => c.Trim().ToString()))}, UserPassword, PaperSize, ThermalSize, PrintHeader, PrintFooter) " +
+                                    $"INSERT IGNORE INTO tblusers ({string.Join(", ", headers.Select(c => c.Trim().ToString()))}, UserPassword, PaperSize, ThermalSize, PrintHeader, PrintFooter) " +
                                     $"VALUES ({string.Join(",", headers.Select(c => "@" + c))}, '{HashPassword("abc123")}', 'A4', '79', 1, 1 )", conn, transaction))
                                 {
                                     // Add parameters with strong typing

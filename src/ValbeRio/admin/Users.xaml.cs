@@ -230,7 +230,7 @@ namespace ValbeRio.Admin
             msg.ShowMessage("Are you sure you want to delete all users?\nNote: Admin user cannot be deleted.", "Users Management", mbx.buttons.YesNo);
             if (msg.result == mbx.results.Yes)
             {
-                DoSql.ExecuteNonQuery("Delete from tblUsers where username != 'Admin';");
+                DoSql.ExecuteNonQuery("Delete from tblusers where username != 'Admin';");
                 loadAdmin();
             }
             else

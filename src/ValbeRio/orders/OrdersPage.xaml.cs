@@ -52,14 +52,14 @@ namespace ValbeRio.Orders
                     {
                         foreach (DataRowView dr in Query)
                         {
-                            DoSql.ExecuteNonQuery($"UPDATE tblInventory SET ItemAdd = 0, IsEnabled = 0 WHERE ItemUPC = '{SqlText(dr["ItemUPC"])}';");
+                            DoSql.ExecuteNonQuery($"UPDATE tblinventory SET ItemAdd = 0, IsEnabled = 0 WHERE ItemUPC = '{SqlText(dr["ItemUPC"])}';");
                         }
                     }
                     else
                     {
                         foreach (DataRowView dr in Query)
                         {
-                            DoSql.ExecuteNonQuery($"UPDATE tblInventory SET ItemAdd = {OrderQty}, IsEnabled = 1 WHERE ItemUPC = '{SqlText(dr["ItemUPC"])}';");
+                            DoSql.ExecuteNonQuery($"UPDATE tblinventory SET ItemAdd = {OrderQty}, IsEnabled = 1 WHERE ItemUPC = '{SqlText(dr["ItemUPC"])}';");
                         }
                     }
                 }
@@ -239,7 +239,7 @@ namespace ValbeRio.Orders
                     return;
                 }
 
-                    DoSql.ExecuteNonQuery($"UPDATE tblInventory SET ItemAdd= {int.Parse(txtApplyQty.Text)} Where IsEnabled = 1;");
+                    DoSql.ExecuteNonQuery($"UPDATE tblinventory SET ItemAdd= {int.Parse(txtApplyQty.Text)} Where IsEnabled = 1;");
                     LoadOrdersList();
                     LoadInventory();
             }
@@ -355,11 +355,11 @@ namespace ValbeRio.Orders
             window.ShowDialog();
             if (OrderQty == 0)
             {
-                DoSql.ExecuteNonQuery($"UPDATE tblInventory SET ItemAdd = 0, IsEnabled = 0 WHERE ItemUPC='{SqlText(item["ItemUPC"])}';");
+                DoSql.ExecuteNonQuery($"UPDATE tblinventory SET ItemAdd = 0, IsEnabled = 0 WHERE ItemUPC='{SqlText(item["ItemUPC"])}';");
             }
             else
             {
-                DoSql.ExecuteNonQuery($"UPDATE tblInventory SET ItemAdd= {OrderQty} WHERE ItemUPC='{SqlText(item["ItemUPC"])}';");
+                DoSql.ExecuteNonQuery($"UPDATE tblinventory SET ItemAdd= {OrderQty} WHERE ItemUPC='{SqlText(item["ItemUPC"])}';");
             }
 
                
