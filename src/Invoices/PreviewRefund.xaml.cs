@@ -89,7 +89,7 @@ namespace ValbeRio.Invoices
                 return;
             }
 
-            int rnum = DoSql.ExecuteScalar<int>("SELECT MAX(ID) FROM tblrefundvouchers;") + 1;
+            int rnum = DoSql.ExecuteScalar<int>("SELECT IFNULL(MAX(ID), 0) FROM tblrefundvouchers;") + 1;
             DateTime now = DateTime.Now;
             string refundVoucher = string.Format("R{0:000}-{1}-{2:00000}",
                                                     int.Parse(Settings.Default.DefaultBranch),
@@ -331,10 +331,12 @@ namespace ValbeRio.Invoices
         private BitmapImage LoadImage()
         {
             System.Data.DataRow row = DoSql.ExecuteReader("SELECT CoLogo FROM tblcompany WHERE CoID = 1;").Rows[0];
+            if (!(row["CoLogo"] is byte[] image) || image.Length == 0)
+                return null;
 
             BitmapImage logo = new BitmapImage();
             logo.BeginInit();
-            logo.StreamSource = new System.IO.MemoryStream((byte[])row["CoLogo"]);
+            logo.StreamSource = new System.IO.MemoryStream(image);
             logo.EndInit();
             return logo;
         }

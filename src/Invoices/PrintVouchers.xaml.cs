@@ -107,10 +107,12 @@ namespace ValbeRio.Invoices
         private static BitmapImage LoadImage()
         {
             DataRow row = DoSql.ExecuteReader("SELECT CoLogo FROM tblcompany WHERE CoID = 1;").Rows[0];
+            if (!(row["CoLogo"] is byte[] image) || image.Length == 0)
+                return null;
 
             BitmapImage logo = new BitmapImage();
             logo.BeginInit();
-            logo.StreamSource = new System.IO.MemoryStream((byte[])row["CoLogo"]);
+            logo.StreamSource = new System.IO.MemoryStream(image);
             logo.EndInit();
             return logo;
         }

@@ -37,6 +37,11 @@ namespace ValbeRio.Revenue
         // --------------------------------------------------
         // Fill Report Data
         // --------------------------------------------------
+        // Each table is summed per date before the join: an invoice counts once, not once per expense of its day.
+        private const string InvoicesPerDate = "(SELECT InvDate, SUM(InvQtySold) AS InvQtySold, SUM(InvPrice) AS InvPrice, SUM(InvDiscount) AS InvDiscount, " +
+            "SUM(InvTotalPrice) AS InvTotalPrice, SUM(InvTax) AS InvTax, SUM(InvNet) AS InvNet, SUM(InvTotalCost) AS InvTotalCost FROM tblposmain GROUP BY InvDate)";
+        private const string ExpensesPerDate = "(SELECT ReportDate, SUM(TotalExpenses) AS TotalExpenses FROM tblexpenses GROUP BY ReportDate)";
+
         private void FillReport()
         {
             try
@@ -63,8 +68,8 @@ namespace ValbeRio.Revenue
                                    UNION
                                    SELECT ReportDate FROM tblexpenses
                                ) AS d
-                               LEFT JOIN tblposmain AS t1 ON t1.InvDate = d.InvDate
-                               LEFT JOIN tblexpenses AS t2 ON t2.ReportDate = d.InvDate
+                               LEFT JOIN {InvoicesPerDate} AS t1 ON t1.InvDate = d.InvDate
+                               LEFT JOIN {ExpensesPerDate} AS t2 ON t2.ReportDate = d.InvDate
                                WHERE d.InvDate >= '{_dateFrom:yyyy-MM-dd}' AND d.InvDate <= '{_dateTo:yyyy-MM-dd}'
                                GROUP BY
                                    strftime('%Y', d.InvDate),
@@ -95,9 +100,9 @@ namespace ValbeRio.Revenue
                                UNION
                                SELECT ReportDate AS InvDate FROM tblexpenses
                            ) d
-                           LEFT JOIN tblposmain t1
+                           LEFT JOIN {InvoicesPerDate} t1
                                ON t1.InvDate = d.InvDate
-                           LEFT JOIN tblexpenses t2
+                           LEFT JOIN {ExpensesPerDate} t2
                                ON t2.ReportDate = d.InvDate
                            WHERE d.InvDate >= '{_dateFrom:yyyy-MM-dd}' AND d.InvDate <= '{_dateTo:yyyy-MM-dd}'
                            GROUP BY
@@ -144,8 +149,8 @@ namespace ValbeRio.Revenue
                                 UNION
                                 SELECT ReportDate FROM tblexpenses
                             ) AS d
-                            LEFT JOIN tblposmain AS t1 ON t1.InvDate = d.InvDate
-                            LEFT JOIN tblexpenses AS t2 ON t2.ReportDate = d.InvDate
+                            LEFT JOIN {InvoicesPerDate} AS t1 ON t1.InvDate = d.InvDate
+                            LEFT JOIN {ExpensesPerDate} AS t2 ON t2.ReportDate = d.InvDate
                             WHERE d.InvDate >= '{_dateFrom:yyyy-MM-dd}' AND d.InvDate <= '{_dateTo:yyyy-MM-dd}';";
             // Bind to DataGrid
             SumProfitDataGrid.ItemsSource = null;

@@ -33,6 +33,7 @@ namespace ValbeRio.Invoices
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
+            Loaded -= Page_Loaded;
             InitializeSums();
 
             dgInvoice.ItemsSource = dtSub.DefaultView;
@@ -115,7 +116,7 @@ namespace ValbeRio.Invoices
             int counter = 0;
             double refundQty = 0, refundDiscount = 0, refundTax = 0;
 
-            foreach (DataRowView dr in dgInvoice.Items)
+            foreach (DataRow dr in dtSub.Rows)
             {
                 refundQty += (listToRefund[counter].TotalPrice - double.Parse(dr["ItemTotalPrice"].ToString()));
                 refundDiscount += listToRefund[counter].Discount - double.Parse(dr["ItemDiscount"].ToString());
@@ -168,7 +169,7 @@ namespace ValbeRio.Invoices
 
             List<RefundItem> refundedItems = new List<RefundItem>();
 
-            foreach (DataRowView dr in dgInvoice.Items)
+            foreach (DataRow dr in dtSub.Rows)
             {
                 if (double.Parse(dr["RefundQty"].ToString()) > 0)
                 {
@@ -297,9 +298,9 @@ namespace ValbeRio.Invoices
                 String UPC = dr["ItemUPC"].ToString();
                 int ItemQty = int.Parse(dr["ItemQty"].ToString());
                 int TxtQty = int.Parse(target.Text);
-                while (this.ApplyRefund.FindIndex(r => r.UPC.Contains(UPC)) > -1)
+                while (this.ApplyRefund.FindIndex(r => r.UPC == UPC) > -1)
                 {
-                    this.ApplyRefund.RemoveAt(this.ApplyRefund.FindIndex(r => r.UPC.Contains(UPC)));
+                    this.ApplyRefund.RemoveAt(this.ApplyRefund.FindIndex(r => r.UPC == UPC));
                 }
 
                 if (TxtQty <= ItemQty)
@@ -308,10 +309,10 @@ namespace ValbeRio.Invoices
 
                     if (refund != null)
                     {
-                        dr["ItemTotalPrice"] = listToRefund[selectedRow].TotalPrice;
-                        dr["ItemDiscount"] = listToRefund[selectedRow].Discount;
-                        dr["ItemTax"] = listToRefund[selectedRow].Tax;
-                        dr["ItemNet"] = listToRefund[selectedRow].NetPrice;
+                        dr["ItemTotalPrice"] = refund.TotalPrice;
+                        dr["ItemDiscount"] = refund.Discount;
+                        dr["ItemTax"] = refund.Tax;
+                        dr["ItemNet"] = refund.NetPrice;
 
                         if (TxtQty > 0)
                         {
@@ -329,7 +330,7 @@ namespace ValbeRio.Invoices
                                 Attribute = dr["ItemAttribute"].ToString(),
                                 Size = dr["ItemSize"].ToString(),
                                 RefundQty = TxtQty,
-                                NetPrice = (listToRefund[dgInvoice.SelectedIndex].NetPrice - double.Parse(dr["ItemNet"].ToString()))
+                                NetPrice = (refund.NetPrice - double.Parse(dr["ItemNet"].ToString()))
                             });
 
                             int sr = 1;
