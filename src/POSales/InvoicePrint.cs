@@ -49,15 +49,9 @@ namespace ValbeRio.POSales
             var panel = new StackPanel();
             if (MainWindow.PrintHeader == "1")
             {
-                if (logo is byte[] image && image.Length > 0)
-                {
-                    var bitmap = new BitmapImage();
-                    bitmap.BeginInit();
-                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
-                    bitmap.StreamSource = new MemoryStream(image);
-                    bitmap.EndInit();
+                BitmapImage bitmap = Logo();
+                if (bitmap != null)
                     panel.Children.Add(new Image { Source = bitmap, MaxHeight = 80, HorizontalAlignment = compact ? HorizontalAlignment.Center : HorizontalAlignment.Left });
-                }
                 TextAlignment align = compact ? TextAlignment.Center : TextAlignment.Left;
                 panel.Children.Add(Text(Company["CoName"].ToString(), 14, true, align));
                 panel.Children.Add(Text(Company["CoAddress"].ToString(), 11, false, align));
@@ -73,6 +67,26 @@ namespace ValbeRio.POSales
             panel.Children.Add(Text(Strings.StrFOP + ": " + fop));
             panel.Margin = new Thickness(0, 0, 0, 10);
             return panel;
+        }
+
+        /// <summary>The company logo, or null when none is stored or the stored bytes are not an image.</summary>
+        private BitmapImage Logo()
+        {
+            if (!(logo is byte[] image) || image.Length == 0)
+                return null;
+            try
+            {
+                var bitmap = new BitmapImage();
+                bitmap.BeginInit();
+                bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                bitmap.StreamSource = new MemoryStream(image);
+                bitmap.EndInit();
+                return bitmap;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         public Grid Lines(DataRow[] rows, bool compact)
@@ -104,7 +118,6 @@ namespace ValbeRio.POSales
             string description = item["ItemDescription"].ToString();
             if (int.Parse(item["ItemRefundedQty"].ToString()) > 0)
                 description += " (" + Strings.StrRefunded + ": " + item["ItemRefundedQty"] + ")";
-            double qty = double.Parse(item["ItemQty"].ToString());
             return compact
                 ? new[] { description, item["ItemQty"].ToString(), double.Parse(item["ItemNet"].ToString()).ToString("N2") }
                 : new[] { item["ItemCode"].ToString(), description, item["ItemQty"].ToString(), double.Parse(item["ItemPrice"].ToString()).ToString("N2"),
@@ -115,8 +128,9 @@ namespace ValbeRio.POSales
         public StackPanel Totals(bool compact)
         {
             var panel = new StackPanel { Margin = new Thickness(0, 10, 0, 0) };
-            panel.Children.Add(Text(Strings.StrSubTotal + ": " + Money(Invoice["InvPrice"]), 11, false, TextAlignment.Right));
+            panel.Children.Add(Text(Strings.StrTotal + ": " + Money(Invoice["InvPrice"]), 11, false, TextAlignment.Right));
             panel.Children.Add(Text(Strings.StrDiscount + ": " + Money(Invoice["InvDiscount"]), 11, false, TextAlignment.Right));
+            panel.Children.Add(Text(Strings.StrSubTotal + ": " + Money(double.Parse(Invoice["InvPrice"].ToString()) - double.Parse(Invoice["InvDiscount"].ToString())), 11, false, TextAlignment.Right));
             panel.Children.Add(Text(Strings.StrTax + ": " + Money(Invoice["InvTax"]), 11, false, TextAlignment.Right));
             panel.Children.Add(Text(Strings.StrGrandTotal + ": " + Money(Invoice["InvNet"]), 14, true, TextAlignment.Right));
 
@@ -205,7 +219,7 @@ namespace ValbeRio.POSales
 
             var dialog = new PrintDialog();
             if (!string.IsNullOrEmpty(Properties.Settings.Default.UsePrinter))
-                dialog.PrintQueue = new LocalPrintServer().GetPrintQueue(Properties.Settings.Default.UsePrinter);
+                dialog.PrintQueue = new PrintQueue(new PrintServer(), Properties.Settings.Default.UsePrinter);
             dialog.PrintVisual(receipt, "Invoice " + invNo + " " + invDate);
         }
     }

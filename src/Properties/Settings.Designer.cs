@@ -62,7 +62,7 @@ namespace ValbeRio.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("ClearText")]
+        [global::System.Configuration.DefaultSettingValueAttribute("SignedBase64")]
         public string EncodingType {
             get {
                 return ((string)(this["EncodingType"]));

@@ -15,6 +15,8 @@ namespace ValbeRio.Tests
             Timestamp = "2026-12-10T14:05:00", Total = "1000.00", VatTotal = "150.00"
         };
 
+        private const string Clear = "Seller: Bobs Records\nVAT No: 310122393500003\nInvoice: I001-261210-00007\nTime: 2026-12-10T14:05:00\nTotal: 1000.00\nVAT: 150.00";
+
         private static void AssertSame(QrInvoice expected, QrInvoice actual, bool withInvoiceNo = true)
         {
             Assert.Equal(expected.Seller, actual.Seller);
@@ -32,6 +34,8 @@ namespace ValbeRio.Tests
         public void Each_encoding_round_trips_the_invoice_fields(string encoding, bool signed)
         {
             string code = QrEncoding.Encode(Invoice(), encoding, Key);
+            string form = encoding == "ClearText" ? Clear : Convert.ToBase64String(Encoding.UTF8.GetBytes(Clear));
+            if (signed) Assert.StartsWith(form + ".", code); else Assert.Equal(form, code);
 
             QrDecoded decoded = QrEncoding.Decode(code, Key);
 
@@ -44,13 +48,12 @@ namespace ValbeRio.Tests
         public void Tlv_matches_the_zatca_byte_layout_and_round_trips()
         {
             string code = QrEncoding.Encode(Invoice(), "TlvBase64", Key);
-            byte[] bytes = Convert.FromBase64String(code);
+            var expected = new List<byte>();
+            string[] values = { "Bobs Records", "310122393500003", "2026-12-10T14:05:00", "1000.00", "150.00" };
+            for (int tag = 1; tag <= 5; tag++)
+                expected.AddRange(new[] { (byte)tag, (byte)values[tag - 1].Length }.Concat(Encoding.UTF8.GetBytes(values[tag - 1])));
 
-            Assert.Equal(1, bytes[0]);
-            Assert.Equal(12, bytes[1]);
-            Assert.Equal("Bobs Records", Encoding.UTF8.GetString(bytes, 2, 12));
-            Assert.Equal(2, bytes[14]);
-            Assert.Equal(15, bytes[15]);
+            Assert.Equal(expected.ToArray(), Convert.FromBase64String(code));
             AssertSame(Invoice(), QrEncoding.DecodeTlv(code), withInvoiceNo: false);
         }
 
@@ -78,11 +81,12 @@ namespace ValbeRio.Tests
         }
 
         [Fact]
-        public void A_cut_tlv_code_is_refused()
+        public void A_tlv_code_without_tag_5_is_refused()
         {
             byte[] bytes = Convert.FromBase64String(QrEncoding.Encode(Invoice(), "TlvBase64", Key));
+            string withoutVat = Convert.ToBase64String(bytes, 0, bytes.Length - 2 - "150.00".Length);
 
-            Assert.Throws<FormatException>(() => QrEncoding.DecodeTlv(Convert.ToBase64String(bytes, 0, bytes.Length - 3)));
+            Assert.Contains("tags 1 to 5", Assert.Throws<FormatException>(() => QrEncoding.DecodeTlv(withoutVat)).Message);
         }
     }
 }

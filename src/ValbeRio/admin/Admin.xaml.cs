@@ -53,7 +53,8 @@ namespace ValbeRio.Admin
 
         private void btnBack_Click(object sender, RoutedEventArgs e)
         {
-            this.NavigationService.GoBack();
+            if (this.NavigationService.CanGoBack)
+                this.NavigationService.GoBack();
         }
 
         private void btnResetInvoices_Click(object sender, RoutedEventArgs e)

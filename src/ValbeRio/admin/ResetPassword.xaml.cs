@@ -27,7 +27,7 @@ namespace ValbeRio.Admin
                 var count = DoSql.ExecuteScalar<int>($"SELECT COUNT(*) FROM tblusers WHERE Username = '{txtUsername.Text.Replace("'", "''")}';");
                 if (count == 1)
                 {
-                    DoSql.ExecuteNonQuery($"UPDATE tblusers SET UserPassword='{HashPassword(txtPassword.Password.Replace("'", "''"))}' WHERE Username='{txtUsername.Text.Replace("'", "''")}';");
+                    DoSql.ExecuteNonQuery($"UPDATE tblusers SET UserPassword='{HashPassword(txtPassword.Password)}' WHERE Username='{txtUsername.Text.Replace("'", "''")}';");
                     btnCancel.Content = "Close";
                     txtNotify.Text = "Password has been modified successfully.";
                     System.Threading.Tasks.Task.Delay(2000).ContinueWith(_ => { Dispatcher.Invoke(() => { txtNotify.Text = ""; }); });
