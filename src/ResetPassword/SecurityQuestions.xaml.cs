@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -23,7 +24,7 @@ namespace ValbeRio.ResetPassword
                 NavigationService.Navigate(new ResetMessage("No data exists for the given username"));
                 return;
             }
-            if (string.IsNullOrEmpty(dt.Rows[0]["Q1"].ToString()) || string.IsNullOrEmpty(dt.Rows[0]["Q2"].ToString()))
+            if (new[] { "Q1", "A1", "Q2", "A2" }.Any(field => string.IsNullOrWhiteSpace(dt.Rows[0][field].ToString())))
             {
                 NavigationService.Navigate(new ResetMessage("This user has not set security questions."));
                 return;
