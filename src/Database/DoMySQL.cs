@@ -9,12 +9,13 @@ namespace ValbeRio.Database
 {
     static class DoMySQL
     {
-        public static void ExecuteNonQuery(string sqlCommand)
+        public static void ExecuteNonQuery(string sqlCommand, params (string Name, object Value)[] parameters)
         {
             using (MySqlConnection mySqlConnection = new MySqlConnection(Properties.Settings.Default.MySQLString))
             {
                 using (MySqlCommand mySqlCommand = new MySqlCommand(sqlCommand, mySqlConnection))
                 {
+                    foreach (var parameter in parameters) mySqlCommand.Parameters.AddWithValue(parameter.Name, parameter.Value);
                     try
                     {
                         if (mySqlConnection.State != ConnectionState.Open)
@@ -37,12 +38,13 @@ namespace ValbeRio.Database
                 }
             }
         }
-        public static DataTable ExecuteReader(string sqlCommand)
+        public static DataTable ExecuteReader(string sqlCommand, params (string Name, object Value)[] parameters)
         {
             using (MySqlConnection mySqlConnection = new MySqlConnection(Properties.Settings.Default.MySQLString))
             {
                 using (MySqlCommand mySqlCommand = new MySqlCommand(sqlCommand, mySqlConnection))
                 {
+                    foreach (var parameter in parameters) mySqlCommand.Parameters.AddWithValue(parameter.Name, parameter.Value);
                     try
                     {
                         if (mySqlConnection.State != ConnectionState.Open)
@@ -71,12 +73,13 @@ namespace ValbeRio.Database
                 }
             }
         }
-        public static T ExecuteScalar<T>(string sqlCommand)
+        public static T ExecuteScalar<T>(string sqlCommand, params (string Name, object Value)[] parameters)
         {
             using (MySqlConnection mySqlConnection = new MySqlConnection(Properties.Settings.Default.MySQLString))
             {
                 using (MySqlCommand mySqlCommand = new MySqlCommand(sqlCommand, mySqlConnection))
                 {
+                    foreach (var parameter in parameters) mySqlCommand.Parameters.AddWithValue(parameter.Name, parameter.Value);
                     try
                     {
                         if (mySqlConnection.State != ConnectionState.Open)

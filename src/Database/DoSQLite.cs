@@ -10,12 +10,13 @@ namespace ValbeRio.Database
     {
         private static string path = Properties.Settings.Default.DBFile;
         private static string pass = string.Empty;
-        public static void ExecuteNonQuery(string sqlCommand)
+        public static void ExecuteNonQuery(string sqlCommand, params (string Name, object Value)[] parameters)
         {
             using (SQLiteConnection sqlConn = new SQLiteConnection(!string.IsNullOrEmpty(pass) ? $@"Data Source = {path}; Version = 3; Password={pass};" : $@"Data Source = {path}; Version = 3;"))
             {
                 using (SQLiteCommand sqlCmd = new SQLiteCommand(sqlCommand, sqlConn))
                 {
+                    foreach (var parameter in parameters) sqlCmd.Parameters.AddWithValue(parameter.Name, parameter.Value);
                     try
                     {
                         if (sqlConn.State != ConnectionState.Open)
@@ -31,12 +32,13 @@ namespace ValbeRio.Database
                 }
             }
         }
-        public static DataTable ExecuteReader(string sqlCommand)
+        public static DataTable ExecuteReader(string sqlCommand, params (string Name, object Value)[] parameters)
         {
             using (SQLiteConnection sqlConn = new SQLiteConnection(!string.IsNullOrEmpty(pass) ? $@"Data Source = {path}; Version = 3; Password={pass};" : $@"Data Source = {path}; Version = 3;"))
             {
                 using (SQLiteCommand sqlCmd = new SQLiteCommand(sqlCommand, sqlConn))
                 {
+                    foreach (var parameter in parameters) sqlCmd.Parameters.AddWithValue(parameter.Name, parameter.Value);
                     try
                     {
                         if (sqlConn.State != ConnectionState.Open)
@@ -63,12 +65,13 @@ namespace ValbeRio.Database
                 }
             }
         }
-        public static T ExecuteScalar<T>(string sqlCommand)
+        public static T ExecuteScalar<T>(string sqlCommand, params (string Name, object Value)[] parameters)
         {
             using (SQLiteConnection sqlConn = new SQLiteConnection(!string.IsNullOrEmpty(pass) ? $@"Data Source = {path}; Version = 3; Password={pass};" : $@"Data Source = {path}; Version = 3;"))
             {
                 using (SQLiteCommand sqlCmd = new SQLiteCommand(sqlCommand, sqlConn))
                 {
+                    foreach (var parameter in parameters) sqlCmd.Parameters.AddWithValue(parameter.Name, parameter.Value);
                     try
                     {
                         if (sqlConn.State != ConnectionState.Open)

@@ -12,6 +12,8 @@ namespace ValbeRio.ResetPassword
 
         private DispatcherTimer _countdownTimer;
         private DateTime _expiryTime;
+        // the account and address the last code was sent for
+        private string _username, _email;
 
         public EmailOTP()
         {
@@ -45,6 +47,8 @@ namespace ValbeRio.ResetPassword
                 {
                     // Service handles logic
                     _expiryTime = await _otpService.SendOtpAsync(email);
+                    _username = username;
+                    _email = email;
 
                     // UI handles timer
                     StartCountdown();
@@ -67,7 +71,7 @@ namespace ValbeRio.ResetPassword
 
         private void BtnVerify_Click(object sender, RoutedEventArgs e)
         {
-            string email = txtEmail.Text.Trim();
+            string email = _email ?? txtEmail.Text.Trim();
             string userCode = txtOtp.Text.Trim();
 
             // Service handles verification logic
@@ -75,7 +79,7 @@ namespace ValbeRio.ResetPassword
 
             if (result == "success")
             {
-                NavigationService.Navigate(new NewPassword(txtUsername.Text.Trim()));
+                NavigationService.Navigate(new NewPassword(_username));
             }
             else
             {

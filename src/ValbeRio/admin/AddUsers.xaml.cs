@@ -57,7 +57,7 @@ namespace ValbeRio.Admin
                 MsgBox.Show("Admin name is reserved for the system. Please choose another username.", "Admin", "Info", MessageBoxButton.OK);
                 return;
             }
-            if (DoSql.ExecuteScalar<int>($"SELECT CASE WHEN EXISTS (SELECT 1 FROM tblusers WHERE LOWER(Username) = LOWER('{txtUsername.Text.Trim().Replace("'", "''")}')) THEN 1 ELSE 0 END") > 0)
+            if (DoSql.ExecuteScalar<int>("SELECT CASE WHEN EXISTS (SELECT 1 FROM tblusers WHERE LOWER(Username) = LOWER(@Username)) THEN 1 ELSE 0 END", ("@Username", txtUsername.Text.Trim())) > 0)
             {
                 MsgBox.Show("Username is already exists. Please choose another username.", "Admin", "Info", MessageBoxButton.OK);
                 return;
@@ -76,13 +76,14 @@ namespace ValbeRio.Admin
             var strFields = "UserFullName, Username, UserPassword, UserTitle, UserEmail, AccessPOS, AccessInvoices, AccessInventory, " +
                             "AccessOrders, AccessRevenue, AccessExpenses, AccessCustomers, AccessAdmin, PaperSize, PrintHeader, PrintFooter";
 
-            var strValues = $"'{strFullname.Replace("'", "''")}', '{strUsername.Replace("'", "''")}', '{strPassword.Replace("'", "''")}', '{strTitle.Replace("'", "''")}', " +
-                            $"'{strEmail.Replace("'", "''")}', {intPOS},{intInvoices},{intInventory},{intOrders},{intRevenue},{intExpenses},{intCustomers},{intAdmin},'A4',1,1";
+            var strValues = "@UserFullName, @Username, @UserPassword, @UserTitle, " +
+                            $"@UserEmail, {intPOS},{intInvoices},{intInventory},{intOrders},{intRevenue},{intExpenses},{intCustomers},{intAdmin},'A4',1,1";
 
-            DoSql.ExecuteNonQuery($"INSERT INTO tblusers ({strFields}) VALUES ({strValues});");
+            DoSql.ExecuteNonQuery($"INSERT INTO tblusers ({strFields}) VALUES ({strValues});", ("@UserFullName", strFullname), ("@Username", strUsername),
+                                  ("@UserPassword", strPassword), ("@UserTitle", strTitle), ("@UserEmail", strEmail));
 
             DataTable dt = new DataTable();
-            dt = DoSql.ExecuteReader($"SELECT * FROM tblusers WHERE Username='{strUsername.Replace("'", "''")}';");
+            dt = DoSql.ExecuteReader("SELECT * FROM tblusers WHERE Username=@Username;", ("@Username", strUsername));
             if(dt == null || dt.Rows.Count < 1)
             {
                 return;

@@ -34,8 +34,9 @@ namespace ValbeRio.Admin
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
-            var rowSelected = dgUsers.SelectedItem;
-            string element = (dgUsers.SelectedCells[2].Column.GetCellContent(rowSelected) as TextBlock).Text;
+            // the row whose Delete button was pressed
+            if (!((sender as FrameworkElement)?.DataContext is DataRowView rowSelected)) return;
+            string element = rowSelected["Username"].ToString();
 
             if(element == "Admin")
             {
@@ -51,7 +52,7 @@ namespace ValbeRio.Admin
                 return;
             }
 
-            DoSql.ExecuteNonQuery("DELETE FROM tblusers WHERE Username='" + element.Replace("'", "''") + "';");
+            DoSql.ExecuteNonQuery("DELETE FROM tblusers WHERE Username=@Username;", ("@Username", element));
 
             loadAdmin();
         }
@@ -103,11 +104,12 @@ namespace ValbeRio.Admin
                     int _accessAdmin = Convert.ToBoolean(drv["AccessAdmin"]) ? 1 : 0;
 
 
-                    DoSql.ExecuteNonQuery($"UPDATE tblusers SET UserFullName='{_name.Replace("'", "''")}', UserTitle='{_title.Replace("'", "''")}', " +
-                        $"UserEmail='{_email.Replace("'", "''")}', AccessPOS={_accessPos}, AccessInvoices={_accessInvoices}, " +
+                    DoSql.ExecuteNonQuery($"UPDATE tblusers SET UserFullName=@UserFullName, UserTitle=@UserTitle, " +
+                        $"UserEmail=@UserEmail, AccessPOS={_accessPos}, AccessInvoices={_accessInvoices}, " +
                         $"AccessInventory={_accessInventory}, AccessOrders={_accessOrders}, AccessRevenue={_accessRevenue}, " +
                         $"AccessExpenses={_accessExpences}, AccessCustomers={_accessCustomers}, " +
-                        $"AccessAdmin={_accessAdmin} WHERE Username='{_username.Replace("'", "''")}';");
+                        $"AccessAdmin={_accessAdmin} WHERE Username=@Username;",
+                        ("@UserFullName", _name), ("@UserTitle", _title), ("@UserEmail", _email), ("@Username", _username));
 
 
                     DoSql.ExecuteNonQuery("UPDATE tblusers SET AccessAdmin=1 WHERE Username='Admin';"); //force enable admin acces for safety
