@@ -306,13 +306,16 @@ namespace ValbeRio.Invoices
                 end.Text = "-";
                 printStackPanel.Children.Add(end);
 
+                printStackPanel.Measure(new Size(printStackPanel.Width, double.PositiveInfinity));
+                printStackPanel.Arrange(new Rect(printStackPanel.DesiredSize));
+
                 PrintDialog printdDlgExt = new PrintDialog();
-                if (!string.IsNullOrEmpty(Settings.Default.UsePrinter))
-                {
-                    printdDlgExt.PrintQueue = new PrintQueue(new PrintServer(), Settings.Default.UsePrinter);
-                }
                 try
                 {
+                    if (!string.IsNullOrEmpty(Settings.Default.UsePrinter))
+                    {
+                        printdDlgExt.PrintQueue = new PrintQueue(new PrintServer(), Settings.Default.UsePrinter);
+                    }
                     printdDlgExt.PrintVisual(printStackPanel, "Voucher");
                 }
                 catch (Exception ex)
@@ -343,7 +346,7 @@ namespace ValbeRio.Invoices
 
         private void Page_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.F12)
+            if (e.Key == Key.F12 && btnApply.IsEnabled)
             {
                 btnApply_Click(sender, e);
             }

@@ -89,13 +89,16 @@ namespace ValbeRio.Invoices
             end.Text = ".";
             printStackPanel.Children.Add(end);
 
+            printStackPanel.Measure(new Size(printStackPanel.Width, double.PositiveInfinity));
+            printStackPanel.Arrange(new Rect(printStackPanel.DesiredSize));
+
             PrintDialog printdDlgExt = new PrintDialog();
-            if (!string.IsNullOrEmpty(Settings.Default.UsePrinter))
-            {
-                printdDlgExt.PrintQueue = new PrintQueue(new PrintServer(), Settings.Default.UsePrinter);
-            }
             try
             {
+                if (!string.IsNullOrEmpty(Settings.Default.UsePrinter))
+                {
+                    printdDlgExt.PrintQueue = new PrintQueue(new PrintServer(), Settings.Default.UsePrinter);
+                }
                 printdDlgExt.PrintVisual(printStackPanel, "Voucher");
             }
             catch (Exception ex)

@@ -218,9 +218,16 @@ namespace ValbeRio.POSales
             receipt.Arrange(new Rect(receipt.DesiredSize));
 
             var dialog = new PrintDialog();
-            if (!string.IsNullOrEmpty(Properties.Settings.Default.UsePrinter))
-                dialog.PrintQueue = new PrintQueue(new PrintServer(), Properties.Settings.Default.UsePrinter);
-            dialog.PrintVisual(receipt, "Invoice " + invNo + " " + invDate);
+            try
+            {
+                if (!string.IsNullOrEmpty(Properties.Settings.Default.UsePrinter))
+                    dialog.PrintQueue = new PrintQueue(new PrintServer(), Properties.Settings.Default.UsePrinter);
+                dialog.PrintVisual(receipt, "Invoice " + invNo + " " + invDate);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Invoices", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
     }
 }

@@ -55,7 +55,7 @@ namespace ValbeRio.QRCodes
         {
             code = (code ?? "").Trim();
             string[] parts = code.Split('.');
-            if (parts.Length == 2)
+            if (parts.Length == 2 && !code.Contains(':'))
             {
                 return new QrDecoded
                 {

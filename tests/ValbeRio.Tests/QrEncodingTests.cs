@@ -45,6 +45,19 @@ namespace ValbeRio.Tests
         }
 
         [Fact]
+        public void A_clear_text_code_with_one_dot_is_read_as_clear_text()
+        {
+            var invoice = Invoice();
+            invoice.Total = "10.50";
+            invoice.VatTotal = "2";
+
+            QrDecoded decoded = QrEncoding.Decode(QrEncoding.Encode(invoice, "ClearText", Key), Key);
+
+            AssertSame(invoice, decoded.Invoice);
+            Assert.False(decoded.Signed);
+        }
+
+        [Fact]
         public void Tlv_matches_the_zatca_byte_layout_and_round_trips()
         {
             string code = QrEncoding.Encode(Invoice(), "TlvBase64", Key);

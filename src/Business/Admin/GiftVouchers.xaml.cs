@@ -248,20 +248,23 @@ namespace ValbeRio.Admin
             lbl_T2.Text = ".";
             VoucherPanel.Children.Add(lbl_T2);
 
+            VoucherPanel.Measure(new Size(VoucherPanel.Width, double.PositiveInfinity));
+            VoucherPanel.Arrange(new Rect(VoucherPanel.DesiredSize));
+
             PrintDialog print_dlg = new PrintDialog();
 
-            if (!string.IsNullOrEmpty(Properties.Settings.Default.UsePrinter))
-            {
-                // reading printers
-                PrintServer ps = new PrintServer();
-
-                // select the configured printer
-                PrintQueue pq = new PrintQueue(ps, Properties.Settings.Default.UsePrinter);
-
-                print_dlg.PrintQueue = pq;
-            }
             try
             {
+                if (!string.IsNullOrEmpty(Properties.Settings.Default.UsePrinter))
+                {
+                    // reading printers
+                    PrintServer ps = new PrintServer();
+
+                    // select the configured printer
+                    PrintQueue pq = new PrintQueue(ps, Properties.Settings.Default.UsePrinter);
+
+                    print_dlg.PrintQueue = pq;
+                }
                 print_dlg.PrintVisual(VoucherPanel, "Voucher");
             }
             catch (Exception ex)

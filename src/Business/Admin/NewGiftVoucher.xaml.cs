@@ -1,5 +1,6 @@
 using HandyControl.Data;
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
@@ -34,7 +35,7 @@ namespace ValbeRio.Admin
                 }
 
                 decimal num;
-                if (decimal.TryParse(txtAmount.Text, out num) && num <= 0)
+                if (decimal.TryParse(txtAmount.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out num) && num <= 0)
                 {
                     Dialogs.MyMessageBox.Show("Please add a positive amount.", "Incorrect amount", "error", MessageBoxButton.OK);
                     return;
@@ -43,10 +44,10 @@ namespace ValbeRio.Admin
                 var systemDate = DateTime.Now;
                 var inID = DoSql.ExecuteScalar<int>("SELECT IFNULL(MAX(ID), 0) FROM tblrefundvouchers;") + 1;
                 string refundVoucher = string.Format("G{0:000}-{1}-{2:00000}", int.Parse(Properties.Settings.Default.DefaultBranch), systemDate.ToString("yyMMdd"), inID);
-                double amnt = double.Parse(txtAmount.Text);
+                double amnt = double.Parse(txtAmount.Text, CultureInfo.InvariantCulture);
 
                 string columnNames = "VoucherDate, CustomerName, Tel, RefundVoucher, RefundVoucherAmount, AvlAmount, InvoiceNo, Status, CreatedBy, ChangedBy, NewInvNo, NewDate";
-                string columnVals = string.Format("'{0}', '{1}', '{2}', '{3}', {4}, {5},'Gift', 'O', '{6}',", systemDate.ToString("yyyy-MM-dd"), EscapeSql(txtCustomerName.Text), EscapeSql(txtCustomerContact.Text), refundVoucher, amnt, amnt, MainWindow.ActiveUser) + $"'NA', 'NA', '{systemDate.ToString("yyyy-MM-dd")}'";
+                string columnVals = string.Format(CultureInfo.InvariantCulture, "'{0}', '{1}', '{2}', '{3}', {4}, {5},'Gift', 'O', '{6}',", systemDate.ToString("yyyy-MM-dd"), EscapeSql(txtCustomerName.Text), EscapeSql(txtCustomerContact.Text), refundVoucher, amnt, amnt, MainWindow.ActiveUser) + $"'NA', 'NA', '{systemDate.ToString("yyyy-MM-dd")}'";
 
                 DoSql.ExecuteNonQuery($"INSERT INTO tblrefundvouchers ({columnNames}) VALUES ({columnVals});");
                 GV.Page_Loaded(sender, e);
