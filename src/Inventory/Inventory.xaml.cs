@@ -114,6 +114,7 @@ namespace ValbeRio.Inventory
             if (ed.result == mbx.results.Yes)
             {
                 var rowView = dgInventory.SelectedItem as DataRowView;
+                if (rowView == null) return;
                 string ItemUPC = rowView["ItemUPC"].ToString();
                 string strCode = "DELETE FROM tblinventory WHERE ItemUPC='" + EscapeSql(ItemUPC) + "';";
 

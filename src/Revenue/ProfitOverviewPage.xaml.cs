@@ -121,8 +121,13 @@ namespace ValbeRio.Revenue
                 // Bind sum to DataGrid2
                 SumDataGrid();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ValbeRio.Dialogs.MyMessageBox.Show(
+                    $"Error loading report: {ex.Message}",
+                    "Report Error",
+                    "Error",
+                    MessageBoxButton.OK);
             }
         }
 

@@ -120,7 +120,7 @@ namespace ValbeRio.Admin {
                                 AND '{Convert.ToDateTime(dtTo.Text).ToString("yyyy-MM-dd")}'
                                 AND InvCreatedBy like '%{txtFind.Text.Replace("'", "''")}%' group by InvCreatedBy;";
                 dt = DoSql.ExecuteReader(query);
-                if (dt != null && dt.Rows.Count>0) {
+                if (dt != null) {
                     dgInvoices.ItemsSource = dt.DefaultView;
                     dv = dgInvoices.ItemsSource as DataView;
                     CalculateItems(dv);

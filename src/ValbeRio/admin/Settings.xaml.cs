@@ -110,7 +110,7 @@ namespace ValbeRio.Admin
             {
                 // Set Value to Sql DB.
                 double _tax = double.Parse(txtTax.Text.Replace("%", "")) / 100;
-                DoSql.ExecuteNonQuery($"UPDATE tblsettings SET SettingPercent='{_tax}' WHERE SettingsID= 3;");
+                DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblsettings SET SettingPercent='{_tax}' WHERE SettingsID= 3;"));
                 txtTax.Text = _tax.ToString("0%");
 
                 UpdateInventory();
@@ -128,7 +128,7 @@ namespace ValbeRio.Admin
 
                 // Set Value to Sql DB.
                 double _markup = double.Parse(txtMarkup.Text.Replace("%", "")) / 100;
-                DoSql.ExecuteNonQuery($"UPDATE tblsettings SET SettingPercent='{_markup}' WHERE SettingsID=5;");
+                DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblsettings SET SettingPercent='{_markup}' WHERE SettingsID=5;"));
                 txtMarkup.Text = _markup.ToString("0%");
 
 
@@ -147,7 +147,7 @@ namespace ValbeRio.Admin
          
                 // Set Value to Sql DB.
                 double _discount = double.Parse(txtDiscount.Text.Replace("%", "")) / 100;
-                DoSql.ExecuteNonQuery($"UPDATE tblsettings SET SettingPercent='{_discount}' WHERE SettingsID=4;");
+                DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblsettings SET SettingPercent='{_discount}' WHERE SettingsID=4;"));
                 txtDiscount.Text = _discount.ToString("0%");
 
                 UpdateInventory();
@@ -437,7 +437,7 @@ namespace ValbeRio.Admin
             if(markup)
                  UpdateDefaultMarkup();
 
-            if (!discount && !tax) return;
+            if (!discount && !tax && !markup) return;
 
                 DataTable dt = DoSql.ExecuteReader("SELECT * FROM tblinventory");
             string _itemUPC;
@@ -456,7 +456,7 @@ namespace ValbeRio.Admin
                 double taxValue = _supplierCode == 1 ? (_itemPrice - discountValue) * _tax / 100 : 0;
                 double netSalesValue = _itemPrice - discountValue + taxValue;
 
-                DoSql.ExecuteNonQuery($"UPDATE tblinventory SET ItemNetSales= {netSalesValue}, ItemDiscount= {(_discount / 100)}, ItemTax={(_tax / 100)} WHERE ItemUPC='{_itemUPC.Replace("'", "''")}';");
+                DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblinventory SET ItemNetSales= {netSalesValue}, ItemDiscount= {(_discount / 100)}, ItemTax={(_tax / 100)} WHERE ItemUPC='{_itemUPC.Replace("'", "''")}';"));
 
             }
            Mouse.OverrideCursor = null;
@@ -473,7 +473,7 @@ namespace ValbeRio.Admin
                 double price = double.Parse(row["ItemCost"].ToString());
                 double newPrice = price + (price * markup / 100);
 
-                DoSql.ExecuteNonQuery($"UPDATE tblinventory SET ItemPrice= {newPrice} WHERE ItemUPC='{row["ItemUPC"].ToString().Replace("'", "''")}';");
+                DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblinventory SET ItemPrice= {newPrice} WHERE ItemUPC='{row["ItemUPC"].ToString().Replace("'", "''")}';"));
             }
             Mouse.OverrideCursor = null;
         }

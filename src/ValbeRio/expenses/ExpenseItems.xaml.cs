@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -51,8 +52,8 @@ namespace ValbeRio.Expenses
             expense.ExpDate = Convert.ToDateTime(txtDate.Text).ToString($"yyyy-MM-dd");
             expense.ExpTitle = txtTitle.Text;
             expense.ExpCategory = cmbCategory.Text.ToString();
-            expense.ExpCost = double.Parse(txtCost.Text);
-            expense.ExpCost = Math.Round(double.Parse(txtCost.Text), 2);
+            expense.ExpCost = double.Parse(txtCost.Text, CultureInfo.InvariantCulture);
+            expense.ExpCost = Math.Round(double.Parse(txtCost.Text, CultureInfo.InvariantCulture), 2);
 
             
             if (isNewOrUpdate == "New")
@@ -70,7 +71,7 @@ namespace ValbeRio.Expenses
                         _expense.ExpDate = Convert.ToDateTime(txtDate.Text).ToString($"yyyy-MM-dd");
                         _expense.ExpTitle = txtTitle.Text;
                         _expense.ExpCategory = cmbCategory.Text;
-                        _expense.ExpCost = Math.Round(double.Parse(txtCost.Text), 2);
+                        _expense.ExpCost = Math.Round(double.Parse(txtCost.Text, CultureInfo.InvariantCulture), 2);
                         ExpenseReportDetails.listUpdate.Add(_expense);
                     }
                 }

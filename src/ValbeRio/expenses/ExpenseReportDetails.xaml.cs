@@ -124,7 +124,7 @@ namespace ValbeRio.Expenses
                 {
                     var myRepotDate = Convert.ToDateTime(txtReportDate.Text);
                     //****** Save Expense Report Details ******
-                    var sqlReport = $"'{txtCode.Text}','{myRepotDate.ToString("yyyy-MM-dd")}','{txtBusinessPurpose.Text.Replace("'", "''")}','{txtDescription.Text.Replace("'", "''")}','{cmbStatus.Text}',{totalCost}";
+                    var sqlReport = FormattableString.Invariant($"'{txtCode.Text}','{myRepotDate.ToString("yyyy-MM-dd")}','{txtBusinessPurpose.Text.Replace("'", "''")}','{txtDescription.Text.Replace("'", "''")}','{cmbStatus.Text}',{totalCost}");
                     //Insert query
                     DoSql.ExecuteNonQuery($"INSERT INTO tblexpenses (ExpenseCode, ReportDate, BusinessPurpose, BusinessDescription, Status, TotalExpenses) VALUES ({sqlReport});");
 
@@ -133,7 +133,7 @@ namespace ValbeRio.Expenses
                     foreach (ExpenseRecords item in dgItems.Items)
                     {
                         var myDate = Convert.ToDateTime(item.ExpDate);
-                        sqlItems += $"('{item.ExpCode}', '{myDate.ToString("yyyy-MM-dd")}', '{item.ExpTitle.Replace("'", "''")}', '{item.ExpCategory.Replace("'", "''")}', {item.ExpCost}),";
+                        sqlItems += FormattableString.Invariant($"('{item.ExpCode}', '{myDate.ToString("yyyy-MM-dd")}', '{item.ExpTitle.Replace("'", "''")}', '{item.ExpCategory.Replace("'", "''")}', {item.ExpCost}),");
                     }
                     //Insert query
                     if (!string.IsNullOrEmpty(sqlItems))
@@ -173,7 +173,7 @@ namespace ValbeRio.Expenses
             var myRepotDate = Convert.ToDateTime(txtReportDate.Text);
             //****** Save Expense Report Details ******
             DoSql.ExecuteNonQuery($"UPDATE tblexpenses SET ReportDate = '{myRepotDate.ToString("yyyy-MM-dd")}', BusinessPurpose='{txtBusinessPurpose.Text.Replace("'", "''")}', " +
-                                         $"BusinessDescription='{txtDescription.Text.Replace("'", "''")}', Status = '{cmbStatus.Text}', TotalExpenses={totalCost} WHERE ExpenseCode='{txtCode.Text}';");
+                                         FormattableString.Invariant($"BusinessDescription='{txtDescription.Text.Replace("'", "''")}', Status = '{cmbStatus.Text}', TotalExpenses={totalCost} WHERE ExpenseCode='{txtCode.Text}';"));
 
             //********* Remove Items **********
             if (listRemove.Count > 0)
@@ -195,7 +195,7 @@ namespace ValbeRio.Expenses
                 foreach (ExpenseRecords item in listAdd)
                 {
                     var myDate = Convert.ToDateTime(item.ExpDate);
-                    myScript += $"('{item.ExpCode}', '{myDate.ToString("yyyy-MM-dd")}', '{item.ExpTitle.Replace("'", "''")}', '{item.ExpCategory.Replace("'", "''")}', {item.ExpCost}),";
+                    myScript += FormattableString.Invariant($"('{item.ExpCode}', '{myDate.ToString("yyyy-MM-dd")}', '{item.ExpTitle.Replace("'", "''")}', '{item.ExpCategory.Replace("'", "''")}', {item.ExpCost}),");
                 }
                 myScript = myScript.Substring(0, myScript.Length - 1);
                 //Insert query
@@ -211,7 +211,7 @@ namespace ValbeRio.Expenses
                     if (item.ExpID == null) continue;
                     var myDate = Convert.ToDateTime(item.ExpDate);
                     var expUpdateScript = $"UPDATE tblexpenseitems SET ExpenseDate='{myDate.ToString("yyyy-MM-dd")}', ExpenseTitle='{item.ExpTitle.Replace("'", "''")}', " +
-                        $"Category='{item.ExpCategory.Replace("'", "''")}', ExpenseCost={item.ExpCost} "+
+                        FormattableString.Invariant($"Category='{item.ExpCategory.Replace("'", "''")}', ExpenseCost={item.ExpCost} ")+
                         $"WHERE ExpenseCode= '{item.ExpCode}' AND ID={item.ExpID};";
                     DoSql.ExecuteNonQuery(expUpdateScript);
                 }
@@ -336,7 +336,7 @@ namespace ValbeRio.Expenses
                  erTemp.ExpDate,
                  erTemp.ExpTitle,
                 erTemp.ExpCategory.ToString(),
-                erTemp.ExpCost.ToString(),
+                erTemp.ExpCost.ToString(System.Globalization.CultureInfo.InvariantCulture),
                 erTemp.ExpSN.ToString()
             };
             NavigationService.Navigate(new ExpenseItems(this, currentRow[0], "Update"));

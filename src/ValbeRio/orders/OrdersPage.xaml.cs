@@ -350,7 +350,8 @@ namespace ValbeRio.Orders
 
         private void btnEdit_Click(object sender, RoutedEventArgs e)
         {
-            DataRowView item = dgOrders.SelectedItem as DataRowView;
+            // the row whose Edit link was clicked
+            if (!((sender as FrameworkContentElement)?.DataContext is DataRowView item)) return;
             InputBoxWindow window = new InputBoxWindow("Orders", "Quantity:");
             window.ShowDialog();
             if (OrderQty == 0)
@@ -372,7 +373,8 @@ namespace ValbeRio.Orders
         {
             if ((MyMessageBox.Show("Append quantity to the inventory and remove it from order list?", "Orders", "question", MessageBoxButton.YesNo) == MessageBoxResult.Yes))
             {
-                DataRowView item = dgOrders.SelectedItem as DataRowView;
+                // the row whose Append link was clicked
+                if (!((sender as FrameworkContentElement)?.DataContext is DataRowView item)) return;
 
                 DoSql.ExecuteReader($"UPDATE tblinventory SET ItemQty = ItemQty + ItemAdd, ItemAdd = 0, IsEnabled = 0 WHERE ItemUPC='{SqlText(item["ItemUPC"])}';");
                 dgOrders.ItemsSource = null;
