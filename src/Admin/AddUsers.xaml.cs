@@ -82,8 +82,7 @@ namespace ValbeRio.Admin
             DoSql.ExecuteNonQuery($"INSERT INTO tblusers ({strFields}) VALUES ({strValues});", ("@UserFullName", strFullname), ("@Username", strUsername),
                                   ("@UserPassword", strPassword), ("@UserTitle", strTitle), ("@UserEmail", strEmail));
 
-            DataTable dt = new DataTable();
-            dt = DoSql.ExecuteReader("SELECT * FROM tblusers WHERE Username=@Username;", ("@Username", strUsername));
+            DataTable dt = DoSql.ExecuteReader("SELECT * FROM tblusers WHERE Username=@Username;", ("@Username", strUsername));
             if(dt == null || dt.Rows.Count < 1)
             {
                 return;

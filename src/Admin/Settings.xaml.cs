@@ -351,10 +351,10 @@ namespace ValbeRio.Admin
 
         private void txtMaxDaysToRefund_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            int key = (int)e.Key;
-            if ((key >= (int)Key.D0 && key <= (int)Key.D9) ||
-                (key >= (int)Key.NumPad0 && key <= (int)Key.NumPad9) ||
-                key == (int)Key.Back)
+            Key key = e.Key;
+            if ((key >= Key.D0 && key <= Key.D9) ||
+                (key >= Key.NumPad0 && key <= Key.NumPad9) ||
+                key == Key.Back)
             {
                 e.Handled = false;
             }
@@ -395,8 +395,7 @@ namespace ValbeRio.Admin
 
             try
             {
-                DataTable dt = new DataTable();
-                dt = DoSql.ExecuteReader("SELECT * FROM tblsettings;");
+                DataTable dt = DoSql.ExecuteReader("SELECT * FROM tblsettings;");
 
                 //add rows if empty
                 if (dt.Rows.Count < 1 && dt != null)
@@ -450,10 +449,10 @@ namespace ValbeRio.Admin
             {
                 _itemUPC = row["ItemUPC"].ToString();
                 _itemPrice =double.Parse( row["ItemPrice"].ToString());
-                int _supplierCode = int.Parse(row["ItemTaxCode"].ToString());
+                int _taxCode = int.Parse(row["ItemTaxCode"].ToString());
 
                 double discountValue = _itemPrice * _discount / 100;
-                double taxValue = _supplierCode == 1 ? (_itemPrice - discountValue) * _tax / 100 : 0;
+                double taxValue = _taxCode == 1 ? (_itemPrice - discountValue) * _tax / 100 : 0;
                 double netSalesValue = _itemPrice - discountValue + taxValue;
 
                 DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblinventory SET ItemNetSales= {netSalesValue}, ItemDiscount= {(_discount / 100)}, ItemTax={(_tax / 100)} WHERE ItemUPC='{_itemUPC.Replace("'", "''")}';"));

@@ -61,8 +61,7 @@ namespace ValbeRio.Admin
         {
             try
             {
-                DataTable dt = new DataTable();
-                dt = DoSql.ExecuteReader("SELECT * from tblusers;");
+                DataTable dt = DoSql.ExecuteReader("SELECT * from tblusers;");
                 dgUsers.ItemsSource = dt.DefaultView;
                 dgUsers.Items.Refresh();
             }

@@ -263,7 +263,7 @@ namespace ValbeRio.Database
             Window.GetWindow(this)?.Close();
         }
 
-        private void Hyperlink_Click(object sender, RoutedEventArgs e)
+        private void hypDownloadMySQL_Click(object sender, RoutedEventArgs e)
         {
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.mysql.com/downloads/") { UseShellExecute = true });
         }

@@ -34,7 +34,7 @@ namespace ValbeRio
             base.DragMove();
         }
 
-        private void Hyperlink_Click_MSAccess(object sender, RoutedEventArgs e)
+        private void hypWebsite_Click(object sender, RoutedEventArgs e)
         {
             Process.Start(new ProcessStartInfo("https://vendor-site.example/?utm_source=ZallaNix_App") { UseShellExecute = true });
             this.Close();

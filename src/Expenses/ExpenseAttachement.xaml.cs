@@ -77,9 +77,8 @@ namespace ValbeRio.Expenses
                     byte[] photo;
                     photo = File.ReadAllBytes(ofd.FileName);
                     MySqlConnection conn = new MySqlConnection(strConnection);
-                    MySqlCommand cmd = new MySqlCommand(Properties.Settings.Default.MySQLString.Split(';')[2], conn);
-                    cmd.CommandText = "INSERT INTO tblexpenseattachements (ExpenseCode, " +
-                        "ExpenseAttachment, FileName) VALUES (@code, @photo, @name)";
+                    MySqlCommand cmd = new MySqlCommand("INSERT INTO tblexpenseattachements (ExpenseCode, " +
+                        "ExpenseAttachment, FileName) VALUES (@code, @photo, @name)", conn);
                     cmd.Parameters.AddWithValue("@code", ExpCode);
                     cmd.Parameters.Add("@photo", MySqlDbType.Binary).Value = photo;
                     cmd.Parameters.AddWithValue("@name", ofd.SafeFileName);
@@ -119,9 +118,8 @@ namespace ValbeRio.Expenses
                     byte[] photo;
                     photo = File.ReadAllBytes(ofd.FileName);
                     SQLiteConnection conn = new SQLiteConnection("Data Source=" + strConnection + ";Version=3");
-                    SQLiteCommand cmd = new SQLiteCommand(strConnection, conn);
-                    cmd.CommandText = "INSERT INTO tblexpenseattachements (ExpenseCode, " +
-                        "ExpenseAttachment, FileName) VALUES (@code, @photo, @name)";
+                    SQLiteCommand cmd = new SQLiteCommand("INSERT INTO tblexpenseattachements (ExpenseCode, " +
+                        "ExpenseAttachment, FileName) VALUES (@code, @photo, @name)", conn);
                     cmd.Parameters.AddWithValue("@code", ExpCode);
                     cmd.Parameters.Add("@photo", System.Data.DbType.Binary).Value = photo;
                     cmd.Parameters.AddWithValue("@name", ofd.SafeFileName);

@@ -248,8 +248,7 @@ namespace ValbeRio.Expenses
 
             //****** Fill the Items SQL ******
             dgItems.Items.Clear();
-            DataTable dt = new DataTable();
-            dt = DoSql.ExecuteReader($"SELECT * FROM tblexpenseitems WHERE ExpenseCode = '{expCode}';");
+            DataTable dt = DoSql.ExecuteReader($"SELECT * FROM tblexpenseitems WHERE ExpenseCode = '{expCode}';");
             if(dt.Rows.Count > 0)
             {
                 int sn = 1;

@@ -320,7 +320,6 @@ namespace ValbeRio.Inventory
                                 "GROUP BY tblinventory.ItemUPC;";
                 }
 
-                _fullTable = new DataTable();
                 _fullTable = DoSql.ExecuteReader(defaultQuery);
 
                 dgInventory.ItemsSource = null;

@@ -212,8 +212,7 @@ namespace ValbeRio.Invoices
             {
                 try
                 {
-                    DataTable getInv = new DataTable();
-                    getInv = ValbeRio.DoSql.ExecuteReader("SELECT invFOP, InvDate FROM tblposmain WHERE InvNo = '" + SqlText(inv[0]) + "';");
+                    DataTable getInv = ValbeRio.DoSql.ExecuteReader("SELECT invFOP, InvDate FROM tblposmain WHERE InvNo = '" + SqlText(inv[0]) + "';");
                     PrintToThermal print = new PrintToThermal(inv[0], getInv.Rows[0]["InvDate"].ToString(), getInv.Rows[0]["InvFOP"].ToString());
                     print.Window_Loaded(sender, e);
                     return;

@@ -16,7 +16,7 @@ namespace ValbeRio
         private MainInvoice m;
         private List<newItem> Item { get; set; }
         private List<VoucherList> vList = new List<VoucherList>();
-        private bool executeNonQuery;
+        private bool invoiceSaved;
 
         private string FopString;
         private double voucherAmount;
@@ -54,7 +54,7 @@ namespace ValbeRio
 
                 lstFOP.SelectedIndex = int.Parse(Properties.Settings.Default.Fop);
                 txtUserName.Text = "Created by: " + m.InvCreatedBy + ".";
-                txtNote.Text = m.InvCustomerName == "-".Trim() ? "Note: Customer name is missing!" : "Ok to issue.";
+                txtNote.Text = m.InvCustomerName == "-" ? "Note: Customer name is missing!" : "Ok to issue.";
 
                 FopString = lstFOP.Text;
 
@@ -72,7 +72,7 @@ namespace ValbeRio
 
         private void btnYes_Click(object sender, RoutedEventArgs e)
         {
-            if (!executeNonQuery)
+            if (!invoiceSaved)
             {
                 if (dgFOP.Items.Count > 0 && double.Parse(txtTotalFOPResidual.Text) != 0)
                 {
@@ -167,15 +167,15 @@ namespace ValbeRio
 
                 //update vouchers
 
-                double net_ = double.Parse(txtTotalNet.Text.Replace(MainWindow.Currency, "").Trim());
+                double totalNet = double.Parse(txtTotalNet.Text.Replace(MainWindow.Currency, "").Trim());
                 if (string.IsNullOrEmpty(txtPayBack.Text))
                 {
                     txtPayBack.Text = MainWindow.Currency + " 0.00";
                 }
 
-                double payback1 = double.Parse(txtPayBack.Text.Replace(MainWindow.Currency, "").Trim());
+                double paybackAmount = double.Parse(txtPayBack.Text.Replace(MainWindow.Currency, "").Trim());
 
-                double newAmount = net_ + payback1;
+                double newAmount = totalNet + paybackAmount;
 
                 foreach (VoucherList voucher in vList)
                 {
@@ -195,7 +195,7 @@ namespace ValbeRio
                                           " NewDate= '" + dNow.ToString("yyyy-MM-dd") + "' WHERE RefundVoucher = '" + voucher.vNo.Replace("'", "''") + "';");
                 }
 
-                executeNonQuery = true;
+                invoiceSaved = true;
             }
 
             try

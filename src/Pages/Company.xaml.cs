@@ -317,11 +317,7 @@ namespace ValbeRio
                         byte[] img = File.ReadAllBytes(dlg.FileName);
                         MySqlConnection con = new MySqlConnection(Settings.Default.MySQLString);
 
-                        string LastExecutedSql = Settings.Default.MySQLString.Split(';')[2];
-                        MySqlCommand cmd = new MySqlCommand(LastExecutedSql, con)
-                        {
-                            CommandText = "UPDATE tblcompany SET CoLogo= @photo WHERE CoID= 1;"
-                        };
+                        MySqlCommand cmd = new MySqlCommand("UPDATE tblcompany SET CoLogo= @photo WHERE CoID= 1;", con);
                         cmd.Parameters.Add("@photo", MySqlDbType.Binary).Value = img;
                         if (con.State != ConnectionState.Open) con.Open();
                         cmd.ExecuteNonQuery();

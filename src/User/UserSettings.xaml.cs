@@ -66,7 +66,7 @@ namespace ValbeRio.User
             PasswordPanel.Visibility = Visibility.Visible;
         }              
       
-        private void Hyperlink_Click(object sender, RoutedEventArgs e)
+        private void hypCancelChangePass(object sender, RoutedEventArgs e)
         {
             txtChangePass.Text = "Ready to change password?";
             PasswordPanel.Visibility = Visibility.Collapsed;
@@ -103,7 +103,7 @@ namespace ValbeRio.User
             SecurityPanel.Visibility = Visibility.Visible;
         }
 
-        private void Hyperlink_Click_1(object sender, RoutedEventArgs e)
+        private void hypCancelUpdateSecurityQuestions(object sender, RoutedEventArgs e)
         {
             txtChangeSecurity.Text = "Ready to update security questions?";
             SecurityPanel.Visibility = Visibility.Collapsed;
@@ -128,7 +128,7 @@ namespace ValbeRio.User
             PaperSettingPanel.Visibility = Visibility.Visible;
         }
 
-        private void Hyperlink_Click_2(object sender, RoutedEventArgs e)
+        private void hypCancelUpdatePaperSettings(object sender, RoutedEventArgs e)
         {
             PaperSettingPanel.Visibility = Visibility.Collapsed;
         }
