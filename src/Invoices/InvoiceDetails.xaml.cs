@@ -22,7 +22,7 @@ namespace ValbeRio.Invoices
         private List<RefundItem> listToRefund = new List<RefundItem>();
         List<ApplyRefundItem> ApplyRefund = new List<ApplyRefundItem>();
 
-        public string txtRefundQty = "0";
+        public string refundQtyText = "0";
 
         public InvoiceDetails(DataTable dtSub, String[] invoice)
         {
@@ -72,9 +72,9 @@ namespace ValbeRio.Invoices
             this.txtDate.Text = invoice[1];
             this.txtTime.Text = invoice[2];
             this.txtCustomer.Text = invoice[3];
-            this.txtTotal.Text = Double.Parse(invoice[4].ToString()).ToString("0.00");
-            this.txtTotalDiscount.Text = Double.Parse(invoice[5].ToString()).ToString("0.00");
-            this.txtTotalTaxes.Text = Double.Parse(invoice[6].ToString()).ToString("0.00");
+            this.txtTotal.Text = Double.Parse(invoice[4]).ToString("0.00");
+            this.txtTotalDiscount.Text = Double.Parse(invoice[5]).ToString("0.00");
+            this.txtTotalTaxes.Text = Double.Parse(invoice[6]).ToString("0.00");
             this.txtSubTotal.Text = (double.Parse(invoice[4]) - double.Parse(invoice[5])).ToString("0.00");
             this.txtGrandTotal.Text = (double.Parse(invoice[4]) - double.Parse(invoice[5]) + double.Parse(invoice[6])).ToString("0.00");
             this.txtBalance.Text = this.txtGrandTotal.Text;
@@ -114,17 +114,17 @@ namespace ValbeRio.Invoices
         public void SumRefunds()
         {
             int counter = 0;
-            double refundQty = 0, refundDiscount = 0, refundTax = 0;
+            double refundTotal = 0, refundDiscount = 0, refundTax = 0;
 
             foreach (DataRow dr in dtSub.Rows)
             {
-                refundQty += (listToRefund[counter].TotalPrice - double.Parse(dr["ItemTotalPrice"].ToString()));
+                refundTotal += (listToRefund[counter].TotalPrice - double.Parse(dr["ItemTotalPrice"].ToString()));
                 refundDiscount += listToRefund[counter].Discount - double.Parse(dr["ItemDiscount"].ToString());
                 refundTax += listToRefund[counter].Tax - double.Parse(dr["ItemTax"].ToString());
                 counter++;
             }
 
-            this.txtTotalRefund.Text = refundQty.ToString("0.00");
+            this.txtTotalRefund.Text = refundTotal.ToString("0.00");
             this.txtTotalDiscountRefund.Text = refundDiscount.ToString("0.00");
             this.txtSubTotalRefund.Text = (double.Parse(this.txtTotalRefund.Text) - double.Parse(this.txtTotalDiscountRefund.Text)).ToString("0.00");
             this.txtTotalTaxesRefund.Text = refundTax.ToString("0.00");
@@ -225,7 +225,7 @@ namespace ValbeRio.Invoices
 
             if (String.IsNullOrEmpty(target.Text))
             {
-                txtRefundQty = "0";
+                refundQtyText = "0";
                 target.Text = "0";
             }
 
@@ -233,19 +233,19 @@ namespace ValbeRio.Invoices
             if (regex.IsMatch(target.Text))
             {
                 MyMessageBox.Show("Wrong Criteria! Please insert a correct number.", "Refund Items", "error", MessageBoxButton.OK);
-                txtRefundQty = "0";
+                refundQtyText = "0";
                 target.Text = "0";
             }
             else
             {
-                txtRefundQty = target.Text;
+                refundQtyText = target.Text;
                 if (int.Parse(dr["ItemQty"].ToString()) >= int.Parse(target.Text))
                 {
                     Refund_Item(dgInvoice.SelectedIndex);
                 }
                 else
                 {
-                    txtRefundQty = "0";
+                    refundQtyText = "0";
                     target.Text = "0";
                     Refund_Item(dgInvoice.SelectedIndex);
                     MyMessageBox.Show("Requested refund quantity is greater than the purchased quantity.", "Refund Items", "info", MessageBoxButton.OK);
@@ -270,7 +270,7 @@ namespace ValbeRio.Invoices
             {
                 dgInvoice.SelectedIndex = counter;
                 int Qty = Int32.Parse(dr["ItemQty"].ToString());
-                txtRefundQty = Qty.ToString();
+                refundQtyText = Qty.ToString();
                 Refund_Item(counter);
                 counter++;
             }
@@ -282,28 +282,26 @@ namespace ValbeRio.Invoices
             try
             {
                 DataRowView dr = dgInvoice.Items[selectedRow] as DataRowView;
-                TextBox target = new TextBox();
-                    target.Text = txtRefundQty;                   
-               
+                string refundQty = refundQtyText;
 
-                if (String.IsNullOrEmpty(target.Text))
+                if (String.IsNullOrEmpty(refundQty))
                 {
-                    target.Text = "0";
+                    refundQty = "0";
                 }
 
                 DateTime invDate = Convert.ToDateTime(txtDate.Text + " " + txtTime.Text);
                 invDate = invDate.AddDays(Int32.Parse(MainWindow.MaxDayToRefund));
-                if (DateTime.Now > invDate) { MyMessageBox.Show(String.Format("Max day to refund: {0}", invDate), "Invoices", "Info", MessageBoxButton.OK); target.Text = "0"; return; }
+                if (DateTime.Now > invDate) { MyMessageBox.Show(String.Format("Max day to refund: {0}", invDate), "Invoices", "Info", MessageBoxButton.OK); return; }
 
                 String UPC = dr["ItemUPC"].ToString();
                 int ItemQty = int.Parse(dr["ItemQty"].ToString());
-                int TxtQty = int.Parse(target.Text);
+                int QtyToRefund = int.Parse(refundQty);
                 while (this.ApplyRefund.FindIndex(r => r.UPC == UPC) > -1)
                 {
                     this.ApplyRefund.RemoveAt(this.ApplyRefund.FindIndex(r => r.UPC == UPC));
                 }
 
-                if (TxtQty <= ItemQty)
+                if (QtyToRefund <= ItemQty)
                 {
                     RefundItem refund = listToRefund.FirstOrDefault(x => x.UPC == UPC);
 
@@ -314,13 +312,13 @@ namespace ValbeRio.Invoices
                         dr["ItemTax"] = refund.Tax;
                         dr["ItemNet"] = refund.NetPrice;
 
-                        if (TxtQty > 0)
+                        if (QtyToRefund > 0)
                         {
-                            dr["ItemTotalPrice"] = double.Parse(dr["ItemTotalPrice"].ToString()) - (refund.TotalPrice / ItemQty * TxtQty);
-                            dr["ItemDiscount"] = double.Parse(dr["ItemDiscount"].ToString()) - (refund.Discount / ItemQty * TxtQty);
-                            dr["ItemTax"] = double.Parse(dr["ItemTax"].ToString()) - (refund.Tax / ItemQty * TxtQty);
-                            dr["ItemNet"] = double.Parse(dr["ItemNet"].ToString()) - (refund.NetPrice / ItemQty * TxtQty);
-                            dr["RefundQty"] = TxtQty;
+                            dr["ItemTotalPrice"] = double.Parse(dr["ItemTotalPrice"].ToString()) - (refund.TotalPrice / ItemQty * QtyToRefund);
+                            dr["ItemDiscount"] = double.Parse(dr["ItemDiscount"].ToString()) - (refund.Discount / ItemQty * QtyToRefund);
+                            dr["ItemTax"] = double.Parse(dr["ItemTax"].ToString()) - (refund.Tax / ItemQty * QtyToRefund);
+                            dr["ItemNet"] = double.Parse(dr["ItemNet"].ToString()) - (refund.NetPrice / ItemQty * QtyToRefund);
+                            dr["RefundQty"] = QtyToRefund;
 
                             this.ApplyRefund.Add(new ApplyRefundItem()
                             {
@@ -329,7 +327,7 @@ namespace ValbeRio.Invoices
                                 Description = dr["ItemDescription"].ToString(),
                                 Attribute = dr["ItemAttribute"].ToString(),
                                 Size = dr["ItemSize"].ToString(),
-                                RefundQty = TxtQty,
+                                RefundQty = QtyToRefund,
                                 NetPrice = (refund.NetPrice - double.Parse(dr["ItemNet"].ToString()))
                             });
 
@@ -342,14 +340,13 @@ namespace ValbeRio.Invoices
                         }
                     }
                     SumRefunds();
-                    txtBalance.Text = String.Format("{0:n}", ((double.Parse(txtGrandTotal.Text) - double.Parse(txtGrandTotalRefund.Text)).ToString("0.00")));
+                    txtBalance.Text = (double.Parse(txtGrandTotal.Text) - double.Parse(txtGrandTotalRefund.Text)).ToString("0.00");
                     return;
                 }
                 else
                 {
-                    target.Text = "0";
                     SumRefunds();
-                    txtBalance.Text = String.Format("{0:n}", ((double.Parse(txtGrandTotal.Text) - double.Parse(txtGrandTotalRefund.Text)).ToString("0.00")));
+                    txtBalance.Text = (double.Parse(txtGrandTotal.Text) - double.Parse(txtGrandTotalRefund.Text)).ToString("0.00");
                     return;
                 }
             }

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using static System.Net.Mime.MediaTypeNames;
 
 
 namespace ValbeRio.Orders
@@ -122,7 +121,7 @@ namespace ValbeRio.Orders
                 input = System.Text.RegularExpressions.Regex.Replace(input, @"\s+", " ");
                 string filter = BuildExpressionFilter(input, "ItemAdd");
 
-                (dtOrders.DefaultView).RowFilter = filter;
+                dtOrders.DefaultView.RowFilter = filter;
                 DataRow[] rows = dtOrders.Select(filter);
 
                 dgOrders.ItemsSource = null;
@@ -321,7 +320,7 @@ namespace ValbeRio.Orders
             string filter = BuildExpressionFilter(input, "ItemAvlQty");
             try
             {
-                (dt.DefaultView).RowFilter = filter;
+                dt.DefaultView.RowFilter = filter;
                 DataRow[] rows = dt.Select(filter);
 
                 dgInv.ItemsSource = null;
@@ -449,7 +448,7 @@ namespace ValbeRio.Orders
             print.Main(sender, e);
         }
 
-        private void TextBlock_KeyDown(object sender, KeyEventArgs e)
+        private void txtApplyQty_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return)
             {
@@ -473,7 +472,6 @@ namespace ValbeRio.Orders
                 return;
             }
             
-            string itemUpc = dataRow["ItemUPC"].ToString();
             bool isChecked = checkBox.IsChecked??false;
             // Update the corresponding data property based on the check box state
 
