@@ -145,7 +145,7 @@ namespace ValbeRio.Admin
             }
         }
 
-        private void dgInvoices_LoadingRow(object sender, DataGridRowEventArgs e)
+        private void dgGiftVouchers_LoadingRow(object sender, DataGridRowEventArgs e)
         {
             e.Row.Header = (e.Row.GetIndex() + 1).ToString();
         }
@@ -203,14 +203,14 @@ namespace ValbeRio.Admin
                 var my_header = new TextBlock();
                 my_header.Height = 24;
                 my_header.Margin = new Thickness(0, 10, 0, 0);
-                my_header.Text = heading.ToString();
+                my_header.Text = heading;
                 my_header.FontWeight = FontWeights.Bold;
                 VoucherPanel.Children.Add(my_header);
 
                 var my_val = new TextBlock();
                 my_val.Height = 24;
                 my_val.Margin = new Thickness(0, 0, 0, 0);
-                my_val.Text = voucher[voucherIndex].ToString();
+                my_val.Text = voucher[voucherIndex];
                 if (voucher[voucherIndex] == "R") my_val.Text = my_val.Text + " (Used)";
                 if (voucher[voucherIndex] == "O") my_val.Text = my_val.Text + " (Available)";
 
@@ -229,7 +229,7 @@ namespace ValbeRio.Admin
             var cp = new ContentPresenter();
             cp.Margin = new Thickness(0, 10, 0, 0);
             var voucherNo = voucher[2].Split('-');
-            cp.Content = "*" + (voucherNo[2]) + "*";
+            cp.Content = "*" + voucherNo[2] + "*";
             cp.ContentTemplate = (DataTemplate)FindResource("BarcodeTemplate");
             VoucherPanel.Children.Add(cp);
 

@@ -20,8 +20,8 @@ namespace ValbeRio.Database
             var databaseType = Properties.Settings.Default.DBType;
             if (!string.IsNullOrEmpty(databaseType))
             {
-                MySQLRadio.IsChecked = databaseType == "MySQL" ? true : false;
-                SQLiteRadio.IsChecked = databaseType == "SQLite" ? true : false;
+                MySQLRadio.IsChecked = databaseType == "MySQL";
+                SQLiteRadio.IsChecked = databaseType == "SQLite";
             }
         }
 

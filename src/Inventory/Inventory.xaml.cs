@@ -72,10 +72,10 @@ namespace ValbeRio.Inventory
                 var rowView = dgInventory.SelectedItem as DataRowView;
                 var row = dgInventory.SelectedItem;
                 CheckBox chkTax = dgInventory.SelectedCells[10].Column.GetCellContent(row) as CheckBox;
-                bool IsTaxable = (chkTax.IsChecked == true) ? true : false;
+                bool IsTaxable = chkTax.IsChecked == true;
                 List<CurrentItems> currentItems = new List<CurrentItems>();
                 double dblDiscount = double.Parse(rowView["ItemDiscount"].ToString()) * 100;
-                double dlbTax = double.Parse(rowView["ItemTax"].ToString()) * 100;
+                double dblTax = double.Parse(rowView["ItemTax"].ToString()) * 100;
                 currentItems.Add(new CurrentItems
                 {
                     loadFor = "Update",
@@ -90,7 +90,7 @@ namespace ValbeRio.Inventory
                     ItemPrice = rowView["ItemPrice"].ToString(),
                     ItemDiscount = dblDiscount.ToString() + "%",
                     ItemTaxCode = IsTaxable,
-                    ItemTax = dlbTax.ToString() + "%",
+                    ItemTax = dblTax.ToString() + "%",
                     ItemNetSales = rowView["ItemNetSales"].ToString(),
                     ItemVendorName = rowView["ItemVendorName"].ToString(),
                     buttonName = "Update",
@@ -116,11 +116,11 @@ namespace ValbeRio.Inventory
                 var rowView = dgInventory.SelectedItem as DataRowView;
                 if (rowView == null) return;
                 string ItemUPC = rowView["ItemUPC"].ToString();
-                string strCode = "DELETE FROM tblinventory WHERE ItemUPC='" + EscapeSql(ItemUPC) + "';";
+                string strSql = "DELETE FROM tblinventory WHERE ItemUPC='" + EscapeSql(ItemUPC) + "';";
 
                 try
                 {
-                    DoSql.ExecuteNonQuery(strCode);
+                    DoSql.ExecuteNonQuery(strSql);
                     LoadData();
                 }
                 catch (Exception)

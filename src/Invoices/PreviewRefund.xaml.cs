@@ -149,7 +149,7 @@ namespace ValbeRio.Invoices
 
             // Keep only the refund items whose UPC is listed in previewRefund
             refundItems = refundItems
-                .Where(o1 => previewRefund.Any(o2 => o2.UPC == o1.UPC))
+                .Where(item => previewRefund.Any(preview => preview.UPC == item.UPC))
                 .ToList();
 
             Match match = Regex.Match(NetToRefund, @"\d+(\.\d+)?");
@@ -181,7 +181,6 @@ namespace ValbeRio.Invoices
                 field = $"InvFOP || ', Refund: {match}'";
             }
 
-            qry = "";
             qry = $"UPDATE tblposmain SET InvQtySold = InvQtySold - {total}, InvPrice = {updatePOSMain[0]}, InvTotalPrice = {updatePOSMain[1]}, InvDiscount={updatePOSMain[2]}, "
                 + $"InvTax={updatePOSMain[3]}, InvFOP = {field}, InvNet={updatePOSMain[4]}, InvTotalCost = InvTotalCost - {totalCost} WHERE InvNo='{SqlText(inv[0])}';";
             DoSql.ExecuteNonQuery(qry);
@@ -260,14 +259,14 @@ namespace ValbeRio.Invoices
                     TextBlock lbl = new TextBlock();
                     lbl.Height = 24;
                     lbl.Margin = new Thickness(0, 10, 0, 0);
-                    lbl.Text = item.ToString();
+                    lbl.Text = item;
                     lbl.FontWeight = FontWeights.Bold;
                     printStackPanel.Children.Add(lbl);
 
                     TextBlock value = new TextBlock();
                     value.Height = 24;
                     value.Margin = new Thickness(0, 0, 0, 0);
-                    value.Text = content[i].ToString();
+                    value.Text = content[i];
                     printStackPanel.Children.Add(value);
 
                     i++;
@@ -308,14 +307,14 @@ namespace ValbeRio.Invoices
                 printStackPanel.Measure(new Size(printStackPanel.Width, double.PositiveInfinity));
                 printStackPanel.Arrange(new Rect(printStackPanel.DesiredSize));
 
-                PrintDialog printdDlgExt = new PrintDialog();
+                PrintDialog printDlg = new PrintDialog();
                 try
                 {
                     if (!string.IsNullOrEmpty(Settings.Default.UsePrinter))
                     {
-                        printdDlgExt.PrintQueue = new PrintQueue(new PrintServer(), Settings.Default.UsePrinter);
+                        printDlg.PrintQueue = new PrintQueue(new PrintServer(), Settings.Default.UsePrinter);
                     }
-                    printdDlgExt.PrintVisual(printStackPanel, "Voucher");
+                    printDlg.PrintVisual(printStackPanel, "Voucher");
                 }
                 catch (Exception ex)
                 {

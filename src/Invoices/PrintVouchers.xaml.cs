@@ -42,14 +42,14 @@ namespace ValbeRio.Invoices
                 TextBlock lbl = new TextBlock();
                 lbl.Height = 24;
                 lbl.Margin = new Thickness(0, 10, 0, 0);
-                lbl.Text = item.ToString();
+                lbl.Text = item;
                 lbl.FontWeight = FontWeights.Bold;
                 printStackPanel.Children.Add(lbl);
 
                 TextBlock value = new TextBlock();
                 value.Height = 24;
                 value.Margin = new Thickness(0, 0, 0, 0);
-                value.Text = voucher[i].ToString();
+                value.Text = voucher[i];
                 if (voucher[i] == "R") value.Text += " (Used)";
                 if (voucher[i] == "O") value.Text += " (Available)"; 
                 printStackPanel.Children.Add(value);
