@@ -8,16 +8,12 @@ using HandyControl.Controls;
 using ValbeRio.Dialogs;
 using ValbeRio.Database;
 using System.Data;
-using System;
-using System.Data;
-using System.Linq;
 using Input = System.Windows.Input;
 using MsgBox = ValbeRio.Dialogs.MyMessageBox;
 using System.Windows.Threading;
 using HandyControl.Data;
 
 using System.Security.Cryptography;
-using System.Text;
 
 namespace ValbeRio.Admin
 {

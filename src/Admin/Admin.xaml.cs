@@ -2,7 +2,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using System.Linq;
 using Input = System.Windows.Input;
 using MsgBox = ValbeRio.Dialogs.MyMessageBox;
 using System.Windows.Threading;

@@ -7,11 +7,6 @@ using System.IO;
 using System.Windows.Documents.Serialization;
 using System.Windows.Markup;
 using System.Printing;
-using System;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Markup;
 
 namespace ValbeRio.Admin
 {
@@ -178,7 +173,7 @@ namespace ValbeRio.Admin
                 container = XamlReader.Load(memoryStream);
             }
 
-            return container is T ? (T)container : default(T);
+            return container as T;
         }
     }
 

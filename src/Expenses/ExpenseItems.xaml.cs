@@ -45,14 +45,12 @@ namespace ValbeRio.Expenses
             }
             expDetails.isFirstRun = false;
             //create instance of ExpenseRecords class
-            var S_N = expDetails.dgItems.Items.Count + 1;
             ExpenseRecords expense = new ExpenseRecords();
-            expense.ExpSN = S_N;
+            expense.ExpSN = expDetails.dgItems.Items.Count + 1;
             expense.ExpCode = txtExpCode.Text;
-            expense.ExpDate = Convert.ToDateTime(txtDate.Text).ToString($"yyyy-MM-dd");
+            expense.ExpDate = Convert.ToDateTime(txtDate.Text).ToString("yyyy-MM-dd");
             expense.ExpTitle = txtTitle.Text;
-            expense.ExpCategory = cmbCategory.Text.ToString();
-            expense.ExpCost = double.Parse(txtCost.Text, CultureInfo.InvariantCulture);
+            expense.ExpCategory = cmbCategory.Text;
             expense.ExpCost = Math.Round(double.Parse(txtCost.Text, CultureInfo.InvariantCulture), 2);
 
             
@@ -68,7 +66,7 @@ namespace ValbeRio.Expenses
                 foreach (ExpenseRecords _expense in expDetails.dgItems.Items)
                 {
                     if(_expense.ExpSN == int.Parse(expDetails.currentRow[5])){
-                        _expense.ExpDate = Convert.ToDateTime(txtDate.Text).ToString($"yyyy-MM-dd");
+                        _expense.ExpDate = Convert.ToDateTime(txtDate.Text).ToString("yyyy-MM-dd");
                         _expense.ExpTitle = txtTitle.Text;
                         _expense.ExpCategory = cmbCategory.Text;
                         _expense.ExpCost = Math.Round(double.Parse(txtCost.Text, CultureInfo.InvariantCulture), 2);
@@ -78,7 +76,7 @@ namespace ValbeRio.Expenses
             }
             //Calculate Total Cost
             expDetails.calculateItems();
-            expDetails.calcuateCost();
+            expDetails.calculateCost();
            
             NavigationService.GoBack(); //Return to previous page
         }

@@ -48,7 +48,7 @@ namespace ValbeRio.Expenses
                 }
                 
                 cmbStatus.SelectedIndex = 0;
-                txtCountHyp.Text = ("0");
+                txtCountHyp.Text = "0";
                 txtTotalItems.Text = "0";
                 txtTotalCost.Text = MainWindow.Currency + " 0.00";
 
@@ -66,7 +66,7 @@ namespace ValbeRio.Expenses
                 if (isFirstRun)
                 {
                     readData(expCode);
-                    calcuateCost();
+                    calculateCost();
                     calculateItems();
                 }
                 //Count attachments
@@ -122,9 +122,9 @@ namespace ValbeRio.Expenses
                 //Save if the new report put on database
                 if (txtID.Text == "(New)")
                 {
-                    var myRepotDate = Convert.ToDateTime(txtReportDate.Text);
+                    var myReportDate = Convert.ToDateTime(txtReportDate.Text);
                     //****** Save Expense Report Details ******
-                    var sqlReport = FormattableString.Invariant($"'{txtCode.Text}','{myRepotDate.ToString("yyyy-MM-dd")}','{txtBusinessPurpose.Text.Replace("'", "''")}','{txtDescription.Text.Replace("'", "''")}','{cmbStatus.Text}',{totalCost}");
+                    var sqlReport = FormattableString.Invariant($"'{txtCode.Text}','{myReportDate.ToString("yyyy-MM-dd")}','{txtBusinessPurpose.Text.Replace("'", "''")}','{txtDescription.Text.Replace("'", "''")}','{cmbStatus.Text}',{totalCost}");
                     //Insert query
                     DoSql.ExecuteNonQuery($"INSERT INTO tblexpenses (ExpenseCode, ReportDate, BusinessPurpose, BusinessDescription, Status, TotalExpenses) VALUES ({sqlReport});");
 
@@ -170,9 +170,9 @@ namespace ValbeRio.Expenses
         private void updateDB()
         {
             var totalCost = double.Parse(txtTotalCost.Text.Replace(MainWindow.Currency, "").Trim());
-            var myRepotDate = Convert.ToDateTime(txtReportDate.Text);
+            var myReportDate = Convert.ToDateTime(txtReportDate.Text);
             //****** Save Expense Report Details ******
-            DoSql.ExecuteNonQuery($"UPDATE tblexpenses SET ReportDate = '{myRepotDate.ToString("yyyy-MM-dd")}', BusinessPurpose='{txtBusinessPurpose.Text.Replace("'", "''")}', " +
+            DoSql.ExecuteNonQuery($"UPDATE tblexpenses SET ReportDate = '{myReportDate.ToString("yyyy-MM-dd")}', BusinessPurpose='{txtBusinessPurpose.Text.Replace("'", "''")}', " +
                                          FormattableString.Invariant($"BusinessDescription='{txtDescription.Text.Replace("'", "''")}', Status = '{cmbStatus.Text}', TotalExpenses={totalCost} WHERE ExpenseCode='{txtCode.Text}';"));
 
             //********* Remove Items **********
@@ -237,13 +237,13 @@ namespace ValbeRio.Expenses
             {
                 txtID.Text = row[0]["ReportID"].ToString(); 
                 txtCode.Text = row[0]["ExpenseCode"].ToString(); 
-                txtReportDate.Text = Convert.ToDateTime(row[0]["ReportDate"].ToString()).ToString($"yyyy-MM-dd"); 
+                txtReportDate.Text = Convert.ToDateTime(row[0]["ReportDate"].ToString()).ToString("yyyy-MM-dd"); 
                 txtBusinessPurpose.Text = row[0]["BusinessPurpose"].ToString();
                 txtDescription.Text = row[0]["BusinessDescription"].ToString();
                 cmbStatus.Text = row[0]["Status"].ToString(); 
                 txtTotalCost.Text = row[0]["TotalExpenses"].ToString();
             }
-            calcuateCost();
+            calculateCost();
             calculateItems();
 
             //****** Fill the Items SQL ******
@@ -258,7 +258,7 @@ namespace ValbeRio.Expenses
                     items.ExpSN = sn;
                     items.ExpID = dataRow["ID"].ToString();
                     items.ExpCode = dataRow["ExpenseCode"].ToString();
-                    items.ExpDate = Convert.ToDateTime(dataRow["ExpenseDate"]).ToString("yyyy-MM-dd").ToString();
+                    items.ExpDate = Convert.ToDateTime(dataRow["ExpenseDate"]).ToString("yyyy-MM-dd");
                     items.ExpTitle = dataRow["ExpenseTitle"].ToString();
                     items.ExpCategory = dataRow["Category"].ToString();
                     items.ExpCost = double.Parse(dataRow["ExpenseCost"].ToString());
@@ -286,14 +286,14 @@ namespace ValbeRio.Expenses
                     {
                         while (dgItems.SelectedItems.Count >= 1)
                         {
-                            ExpenseRecords List = (ExpenseRecords)dgItems.SelectedItem;
-                            listRemove.Add(List);
-                            listAdd.Remove(List);
-                            dgItems.Items.Remove(List);
+                            ExpenseRecords record = (ExpenseRecords)dgItems.SelectedItem;
+                            listRemove.Add(record);
+                            listAdd.Remove(record);
+                            dgItems.Items.Remove(record);
 
                         }
                         calculateItems();
-                        calcuateCost();
+                        calculateCost();
                         MyMessageBox.Show($"Item has been deleted successfully.\nPlease save the report to confirm changes. ", "Expense Report", "Info", MessageBoxButton.OK);
 
                     }
@@ -315,7 +315,7 @@ namespace ValbeRio.Expenses
         }
 
         //Functions
-        public void calcuateCost()
+        public void calculateCost()
         {
             double sum = 0;
             foreach (ExpenseRecords er in dgItems.Items) sum += er.ExpCost;
@@ -334,7 +334,7 @@ namespace ValbeRio.Expenses
                 erTemp.ExpCode,
                  erTemp.ExpDate,
                  erTemp.ExpTitle,
-                erTemp.ExpCategory.ToString(),
+                erTemp.ExpCategory,
                 erTemp.ExpCost.ToString(System.Globalization.CultureInfo.InvariantCulture),
                 erTemp.ExpSN.ToString()
             };
