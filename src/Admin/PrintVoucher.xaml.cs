@@ -74,7 +74,7 @@ namespace ValbeRio.Admin
             }
 
             // Loading Logo
-            dt = DoSql.ExecuteReader($"SELECT CoID, CoLogo FROM tblcompany WHERE CoID = 1;");
+            dt = DoSql.ExecuteReader("SELECT CoID, CoLogo FROM tblcompany WHERE CoID = 1;");
             try
             {
                 DataRow r = dt.Rows[0];

@@ -103,7 +103,7 @@ namespace ValbeRio.Admin
                     int _accessAdmin = Convert.ToBoolean(drv["AccessAdmin"]) ? 1 : 0;
 
 
-                    DoSql.ExecuteNonQuery($"UPDATE tblusers SET UserFullName=@UserFullName, UserTitle=@UserTitle, " +
+                    DoSql.ExecuteNonQuery("UPDATE tblusers SET UserFullName=@UserFullName, UserTitle=@UserTitle, " +
                         $"UserEmail=@UserEmail, AccessPOS={_accessPos}, AccessInvoices={_accessInvoices}, " +
                         $"AccessInventory={_accessInventory}, AccessOrders={_accessOrders}, AccessRevenue={_accessRevenue}, " +
                         $"AccessExpenses={_accessExpences}, AccessCustomers={_accessCustomers}, " +

@@ -25,7 +25,7 @@ namespace ValbeRio.Admin {
                 DateTime firstDayOfMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
                 dtFrom.SelectedDate = firstDayOfMonth;
                 dtTo.SelectedDate = DateTime.Now;
-                string query = $@"select (SELECT InvDate FROM tblposmain WHERE InvId = (SELECT MIN(InvId) FROM tblposmain)) as MinDate, 
+                string query = @"select (SELECT InvDate FROM tblposmain WHERE InvId = (SELECT MIN(InvId) FROM tblposmain)) as MinDate, 
                                  (SELECT InvDate FROM tblposmain WHERE InvId = (SELECT MAX(InvId) FROM tblposmain)) as MaxDate; ";
                 DoSql.ExecuteReader(query);
             } catch (Exception ex) {

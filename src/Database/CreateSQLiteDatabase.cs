@@ -53,7 +53,7 @@ namespace ValbeRio.Database
                 new SQLiteCommand(query, sqLiteConnection).ExecuteNonQuery();
 
                 fields = "CoName, CoCr, CoVAT, CoAddress, CoTel, CoEmail, CoWebsite, CoInvTitle, CoFooterLine, CoPolicy";
-                query = $"'Company Name', 'Commercial Registration No.', 'Value Added Tax No.', 'Company Address', 'Company Tel. No.', 'Company Email', 'Company Website', 'Invoice', 'Footer line', 'Sales Policy'";
+                query = "'Company Name', 'Commercial Registration No.', 'Value Added Tax No.', 'Company Address', 'Company Tel. No.', 'Company Email', 'Company Website', 'Invoice', 'Footer line', 'Sales Policy'";
                 new SQLiteCommand($"INSERT INTO tblcompany ({fields}) VALUES ({query});", sqLiteConnection).ExecuteNonQuery();
 
                 Properties.Settings.Default.DefaultBranch = "1";

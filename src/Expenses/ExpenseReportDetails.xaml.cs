@@ -294,7 +294,7 @@ namespace ValbeRio.Expenses
                         }
                         calculateItems();
                         calculateCost();
-                        MyMessageBox.Show($"Item has been deleted successfully.\nPlease save the report to confirm changes. ", "Expense Report", "Info", MessageBoxButton.OK);
+                        MyMessageBox.Show("Item has been deleted successfully.\nPlease save the report to confirm changes. ", "Expense Report", "Info", MessageBoxButton.OK);
 
                     }
                     catch (Exception ex)

@@ -111,7 +111,7 @@ public partial class ColumnVisibilitySettings : Window
             // Success notification
             Growl.Success(new GrowlInfo
             {
-                Message = $"Column visibility settings saved successfully!",
+                Message = "Column visibility settings saved successfully!",
                 WaitTime = 3
             });
         }

@@ -83,7 +83,7 @@ namespace ValbeRio
                 //check if stock is out of stock
                 if (int.Parse((dgInv.SelectedCells[5].Column.GetCellContent(item) as TextBlock).Text) < 1 && ask)
                 {
-                    if (MyMessageBox.Show($"This item is out of stock. Continue anyway?", "Inventory", "Warning", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                    if (MyMessageBox.Show("This item is out of stock. Continue anyway?", "Inventory", "Warning", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
                         ask = false;
                     }
@@ -202,7 +202,7 @@ namespace ValbeRio
 
             po.sumColumn();
             DataRowView row = (DataRowView)((Button)sender).DataContext;
-            row["AddItem"] = $"＋";
+            row["AddItem"] = "＋";
 
             if (!po.dgInvoice.HasItems)
             {
@@ -273,7 +273,7 @@ namespace ValbeRio
         {
             try
             {
-                if (MyMessageBox.Show($"Remove all items from the POS list?", "Remove Items", "Warning", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                if (MyMessageBox.Show("Remove all items from the POS list?", "Remove Items", "Warning", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     try
                     {

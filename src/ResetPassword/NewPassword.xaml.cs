@@ -26,7 +26,7 @@ namespace ValbeRio.ResetPassword
         {
             if (string.IsNullOrEmpty(newPasswordBox.Password) || string.IsNullOrEmpty(confirmPasswordBox.Password))
             {
-                NavigationService.Navigate(new ResetMessage($"All fields are required"));
+                NavigationService.Navigate(new ResetMessage("All fields are required"));
                 return;
             }
 

@@ -205,38 +205,38 @@ namespace ValbeRio.Revenue
             {
                 if (ValbeRio.Properties.Settings.Default.DBType == "MySQL")
                 {
-                    selectFields.Add($"YEAR(ItemDate) AS Year");
-                    groupByFields.Add($"YEAR(ItemDate)");
+                    selectFields.Add("YEAR(ItemDate) AS Year");
+                    groupByFields.Add("YEAR(ItemDate)");
                 }
                 else
                 {
-                    selectFields.Add($"strftime('%Y', ItemDate) AS Year");
-                    groupByFields.Add($"strftime('%Y', ItemDate)");
+                    selectFields.Add("strftime('%Y', ItemDate) AS Year");
+                    groupByFields.Add("strftime('%Y', ItemDate)");
                 }
             }
             else
             {
                 if (ValbeRio.Properties.Settings.Default.DBType == "MySQL")
                 {
-                    selectFields.Add($"YEAR(ItemDate) AS Year");
-                    selectFields.Add($"MONTH(ItemDate) AS Month");
-                    groupByFields.Add($"YEAR(ItemDate)");
-                    groupByFields.Add($"MONTH(ItemDate)");
+                    selectFields.Add("YEAR(ItemDate) AS Year");
+                    selectFields.Add("MONTH(ItemDate) AS Month");
+                    groupByFields.Add("YEAR(ItemDate)");
+                    groupByFields.Add("MONTH(ItemDate)");
                 }
                 else
                 {
-                    selectFields.Add($"strftime('%Y', ItemDate) AS Year");
-                    selectFields.Add($"strftime('%m', ItemDate) AS Month");
-                    groupByFields.Add($"strftime('%Y', ItemDate)");
-                    groupByFields.Add($"strftime('%m', ItemDate)");
+                    selectFields.Add("strftime('%Y', ItemDate) AS Year");
+                    selectFields.Add("strftime('%m', ItemDate) AS Month");
+                    groupByFields.Add("strftime('%Y', ItemDate)");
+                    groupByFields.Add("strftime('%m', ItemDate)");
                 }
             }
 
             // Add row fields
             foreach (var field in rowFields)
             {
-                selectFields.Add($"{field}");
-                groupByFields.Add($"{field}");
+                selectFields.Add(field);
+                groupByFields.Add(field);
             }
 
             // Add aggregated value fields
