@@ -175,7 +175,7 @@ namespace ValbeRio.Admin
                 "ID", "VoucherDate", "CustomerName", "Tel", "RefundVoucher", "RefundVoucherAmount", "AvlAmount", "InvoiceNo", "Status", "CreatedBy", "NewInvNo", "NewDate"
                 };
 
-            var dt = DoSql.ExecuteReader($"SELECT * FROM tblrefundvouchers WHERE RefundVoucher = '{voucher.Replace("'", "''")}';").Select();
+            var rows = DoSql.ExecuteReader($"SELECT * FROM tblrefundvouchers WHERE RefundVoucher = '{voucher.Replace("'", "''")}';").Select();
             var items = new StackPanel();
                 items.Margin = new Thickness(25, 20, 25, 0);
             int j = 0;
@@ -186,25 +186,25 @@ namespace ValbeRio.Admin
                 voucherd.Orientation = Orientation.Horizontal;
 
                 // create header
-                Label header2 = new Label();
-                header2.Content = item;
-                header2.FontSize = 12;
-                header2.Width = 160;
-                header2.BorderBrush = Brushes.Transparent;
-                header2.BorderThickness = new Thickness(0.5, 0.5, 0.5, 0.5);
-                header2.Margin = new Thickness(0, 4, 0, 4);
-                header2.HorizontalContentAlignment = HorizontalAlignment.Left;
-                voucherd.Children.Add(header2);
+                Label fieldName = new Label();
+                fieldName.Content = item;
+                fieldName.FontSize = 12;
+                fieldName.Width = 160;
+                fieldName.BorderBrush = Brushes.Transparent;
+                fieldName.BorderThickness = new Thickness(0.5, 0.5, 0.5, 0.5);
+                fieldName.Margin = new Thickness(0, 4, 0, 4);
+                fieldName.HorizontalContentAlignment = HorizontalAlignment.Left;
+                voucherd.Children.Add(fieldName);
 
                 // create value
-                Label value2 = new Label();
-                value2.Content = dt[0][strDB[j]];
-                value2.FontSize = 12;
-                value2.Width = 540;
-                value2.BorderBrush = Brushes.Black;
-                value2.BorderThickness = new Thickness(0.5, 0.5, 0.5, 0.5);
-                value2.HorizontalContentAlignment = HorizontalAlignment.Center;
-                voucherd.Children.Add(value2);
+                Label fieldValue = new Label();
+                fieldValue.Content = rows[0][strDB[j]];
+                fieldValue.FontSize = 12;
+                fieldValue.Width = 540;
+                fieldValue.BorderBrush = Brushes.Black;
+                fieldValue.BorderThickness = new Thickness(0.5, 0.5, 0.5, 0.5);
+                fieldValue.HorizontalContentAlignment = HorizontalAlignment.Center;
+                voucherd.Children.Add(fieldValue);
 
                 // add both created items to panel
                 items.Children.Add(voucherd);

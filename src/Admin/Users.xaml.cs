@@ -36,9 +36,9 @@ namespace ValbeRio.Admin
         {
             // the row whose Delete button was pressed
             if (!((sender as FrameworkElement)?.DataContext is DataRowView rowSelected)) return;
-            string element = rowSelected["Username"].ToString();
+            string username = rowSelected["Username"].ToString();
 
-            if(element == "Admin")
+            if(username == "Admin")
             {
                 mbx adminmsg = new mbx();
                 adminmsg.ShowMessage("Admin user cannot be removed.", "Admin", mbx.buttons.Ok);
@@ -46,13 +46,13 @@ namespace ValbeRio.Admin
             }
 
             mbx msg = new mbx() { Height = 200 };
-            msg.ShowMessage("Remove user " + element + " from the list?", "Admin", mbx.buttons.YesNo);
+            msg.ShowMessage("Remove user " + username + " from the list?", "Admin", mbx.buttons.YesNo);
             if(msg.result == mbx.results.No)
             {
                 return;
             }
 
-            DoSql.ExecuteNonQuery("DELETE FROM tblusers WHERE Username=@Username;", ("@Username", element));
+            DoSql.ExecuteNonQuery("DELETE FROM tblusers WHERE Username=@Username;", ("@Username", username));
 
             loadAdmin();
         }
@@ -98,7 +98,7 @@ namespace ValbeRio.Admin
                     int _accessInventory = Convert.ToBoolean(drv["AccessInventory"]) ? 1 : 0;
                     int _accessOrders = Convert.ToBoolean(drv["AccessOrders"]) ? 1 : 0;
                     int _accessRevenue = Convert.ToBoolean(drv["AccessRevenue"]) ? 1 : 0;
-                    int _accessExpences = Convert.ToBoolean(drv["AccessExpenses"]) ? 1 : 0;
+                    int _accessExpenses = Convert.ToBoolean(drv["AccessExpenses"]) ? 1 : 0;
                     int _accessCustomers = Convert.ToBoolean(drv["AccessCustomers"]) ? 1 : 0;
                     int _accessAdmin = Convert.ToBoolean(drv["AccessAdmin"]) ? 1 : 0;
 
@@ -106,7 +106,7 @@ namespace ValbeRio.Admin
                     DoSql.ExecuteNonQuery("UPDATE tblusers SET UserFullName=@UserFullName, UserTitle=@UserTitle, " +
                         $"UserEmail=@UserEmail, AccessPOS={_accessPos}, AccessInvoices={_accessInvoices}, " +
                         $"AccessInventory={_accessInventory}, AccessOrders={_accessOrders}, AccessRevenue={_accessRevenue}, " +
-                        $"AccessExpenses={_accessExpences}, AccessCustomers={_accessCustomers}, " +
+                        $"AccessExpenses={_accessExpenses}, AccessCustomers={_accessCustomers}, " +
                         $"AccessAdmin={_accessAdmin} WHERE Username=@Username;",
                         ("@UserFullName", _name), ("@UserTitle", _title), ("@UserEmail", _email), ("@Username", _username));
 

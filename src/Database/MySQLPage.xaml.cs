@@ -96,8 +96,8 @@ namespace ValbeRio.Database
                 DateTime d = DateTime.Now;
                 string dbDate = "poslite_" + d.ToString("ddMMyy") + d.ToString("hh") + d.ToString("mm");
                 string[] data = { txtServer.Text, txtPort.Text, dbDate, txtUid.Text, txtPassword.Password };
-                var datax = new CreateMySQLDatabase();
-                datax.Main(data);
+                var createDatabase = new CreateMySQLDatabase();
+                createDatabase.Main(data);
                 btnGet_Click(sender, e);
                 txtDB.SelectedItem = dbDate;
                 changes = true;

@@ -41,10 +41,10 @@ namespace ValbeRio.Database
 
         private void btnCreate_Click(object sender, RoutedEventArgs e)
         {
-            var dm = new CreateSQLiteDatabase();
+            var createDatabase = new CreateSQLiteDatabase();
             DateTime d = DateTime.Now;
             string dbName = "ZallaNix" + d.ToString("_ddMMyyHHmmss") + ".db";
-            dm.Main(dbName);
+            createDatabase.Main(dbName);
             txtDB.Text = System.Environment.ExpandEnvironmentVariables("%AppData%\\ZallaNix\\Database\\" + dbName);
         }
 
@@ -116,7 +116,7 @@ namespace ValbeRio.Database
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            HideErrorMesssage();
+            HideErrorMessage();
         }
 
         private void ShowErrorMessage()
@@ -125,7 +125,7 @@ namespace ValbeRio.Database
             stackError.Visibility = Visibility.Visible;
         }
 
-        private void HideErrorMesssage()
+        private void HideErrorMessage()
         {
             borderError.Visibility = Visibility.Collapsed;
             stackError.Visibility = Visibility.Collapsed;

@@ -37,7 +37,7 @@ namespace ValbeRio
                 int qty = 0;
                 if (exists)
                 {
-                    qty = list.OfType<ItemsAddedToPOS>().First(p => p.UPC == row["ItemUPC"].ToString()).Qty;
+                    qty = list.First(p => p.UPC == row["ItemUPC"].ToString()).Qty;
                     
                     row["AddItem"] = $"Added ({qty})";
                 }
@@ -102,7 +102,7 @@ namespace ValbeRio
                     qty = 1;
                 }
 
-                var findList = list.OfType<ItemsAddedToPOS>().FirstOrDefault(p => p.UPC == itemUPC);
+                var findList = list.FirstOrDefault(p => p.UPC == itemUPC);
                 if (findList != null)
                 {
                     txtQty.Text = "1";
@@ -116,7 +116,7 @@ namespace ValbeRio
                         UPC = itemUPC,
                         Qty = qty,
                     });
-                    findList = list.OfType<ItemsAddedToPOS>().FirstOrDefault(p => p.UPC == itemUPC);
+                    findList = list.FirstOrDefault(p => p.UPC == itemUPC);
                 }
 
                 po.txtQty.Text = qty.ToString();
@@ -145,7 +145,7 @@ namespace ValbeRio
                 var item = dgInv.SelectedItem;
                 var itemUPC = (dgInv.SelectedCells[1].Column.GetCellContent(item) as TextBlock).Text;
 
-                var matchingItem = list.OfType<ItemsAddedToPOS>().FirstOrDefault(p => p.UPC == itemUPC);
+                var matchingItem = list.FirstOrDefault(p => p.UPC == itemUPC);
                 if (matchingItem != null)
                 {
                     if (matchingItem.Qty == 1)
@@ -185,7 +185,7 @@ namespace ValbeRio
         {
             var item = dgInv.SelectedItem;
             var itemUPC = (dgInv.SelectedCells[1].Column.GetCellContent(item) as TextBlock).Text;
-            var matchingItem = list.OfType<ItemsAddedToPOS>().FirstOrDefault(p => p.UPC == itemUPC);
+            var matchingItem = list.FirstOrDefault(p => p.UPC == itemUPC);
             if (matchingItem != null)
             {
                 list.Remove(matchingItem);
@@ -227,7 +227,7 @@ namespace ValbeRio
                 }
                 if (exists)
                 {
-                    int qty = list.OfType<ItemsAddedToPOS>().First(p => p.UPC == row["ItemUPC"].ToString()).Qty;
+                    int qty = list.First(p => p.UPC == row["ItemUPC"].ToString()).Qty;
                     row["AddItem"] = $"Added ({qty})";
                 }
                 else
@@ -240,8 +240,7 @@ namespace ValbeRio
         private void btnSearch_Click(object sender, RoutedEventArgs e)
         {
             DataView dv = dgInv.ItemsSource as DataView;
-            string searchBy;
-            searchBy = cmbSearch.Text == "Product Name" ? "ItemDescription" : cmbSearch.Text == "Vendor Name" ? "ItemVendorName" : cmbSearch.Text == "Code No." ? "ItemCode" : "ItemUPC";
+            string searchBy = cmbSearch.Text == "Product Name" ? "ItemDescription" : cmbSearch.Text == "Vendor Name" ? "ItemVendorName" : cmbSearch.Text == "Code No." ? "ItemCode" : "ItemUPC";
             if (dv != null)
                 dv.RowFilter = searchBy + " like '%" + (txtSearch.Text ?? "").Replace("'", "''") + "%'";
 
