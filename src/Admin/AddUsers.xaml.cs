@@ -84,9 +84,9 @@ namespace ValbeRio.Admin
                 return;
             }
 
-            var intUserID       = dt.DefaultView[0]["Username"].ToString();
+            var addedUsername       = dt.DefaultView[0]["Username"].ToString();
 
-            txtStatus.Text          = $"* User has been added under ID# {intUserID}";
+            txtStatus.Text          = $"* User has been added under ID# {addedUsername}";
             txtStatus.Visibility    = Visibility.Visible;   
             btnAddMore.Visibility   = Visibility.Visible; 
             btnCancel.Content       = "Close"; 

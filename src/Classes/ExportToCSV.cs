@@ -45,7 +45,7 @@ namespace ValbeRio
                     }
                     Growl.Success(new GrowlInfo
                     {
-                        Message = $"Export completed successfully.",
+                        Message = "Export completed successfully.",
                         WaitTime = 3
                     });
                 }

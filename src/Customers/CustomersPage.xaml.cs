@@ -38,7 +38,7 @@ public partial class CustomersPage : Page
         {
             return;
         }
-        int id = int.Parse(dr[0].ToString()!);
+        int id = int.Parse(dr[0].ToString());
 
         string[] customerData = new string[8];
         customerData[0] = dr[1].ToString(); // Name
@@ -68,14 +68,13 @@ public partial class CustomersPage : Page
             ? term.Replace("'", "''")
             : MySql.Data.MySqlClient.MySqlHelper.EscapeString(term);
 
-        string sr = string.IsNullOrEmpty(txtFind.Text)
-            ? $"SELECT * FROM tblcustomers"
+        string sql = string.IsNullOrEmpty(txtFind.Text)
+            ? "SELECT * FROM tblcustomers"
             : $"SELECT * FROM tblcustomers WHERE {column} LIKE '%{escaped}%';";
 
         try
         {
-            _fullTable = new System.Data.DataTable();
-            _fullTable = DoSql.ExecuteReader(sr);
+            _fullTable = DoSql.ExecuteReader(sql);
             dgCustomers.ItemsSource = null;
             dgCustomers.ItemsSource = _fullTable.DefaultView;
             SetupPagination();
@@ -105,7 +104,7 @@ public partial class CustomersPage : Page
             try
             {
                 DataRowView dr = dgCustomers.SelectedItem as DataRowView;
-                int id = int.Parse(dr[0].ToString()!);
+                int id = int.Parse(dr[0].ToString());
 
                 DoSql.ExecuteNonQuery($"DELETE FROM tblcustomers WHERE Id={id};");
                 ShowData();
@@ -128,7 +127,6 @@ public partial class CustomersPage : Page
     {
         try
         {
-            _fullTable = new System.Data.DataTable();
             _fullTable = DoSql.ExecuteReader("SELECT * FROM tblcustomers;");
             dgCustomers.ItemsSource = null;
             dgCustomers.ItemsSource = _fullTable.DefaultView;
@@ -204,7 +202,7 @@ public partial class CustomersPage : Page
         }
         else
         {
-            Growl.Warning(new GrowlInfo { Message = $"Operation failed. Please try again.", WaitTime = 3 });
+            Growl.Warning(new GrowlInfo { Message = "Operation failed. Please try again.", WaitTime = 3 });
         }
     }
 

@@ -19,7 +19,7 @@ namespace ValbeRio
             try
             {
                 string tableName = "Users";
-                SaveFileDialog dlg = new SaveFileDialog { Filter = "Excel Files|*.xlsx", FileName = $"Users_Export.xlsx" };
+                SaveFileDialog dlg = new SaveFileDialog { Filter = "Excel Files|*.xlsx", FileName = "Users_Export.xlsx" };
                 if (dlg.ShowDialog() != true) return false;
 
                 using (var workbook = new XLWorkbook())
@@ -29,7 +29,7 @@ namespace ValbeRio
                     using (var conn = new SQLiteConnection($"Data Source={DbPath};Version=3;"))
                     {
                         conn.Open();
-                        using (var cmd = new SQLiteCommand($"SELECT UserFullName, Username, UserTitle, UserEmail, AccessPOS, AccessInvoices, AccessInventory, AccessOrders, AccessRevenue, AccessExpenses, AccessCustomers, AccessAdmin from tblusers WHERE Username != 'Admin';", conn))
+                        using (var cmd = new SQLiteCommand("SELECT UserFullName, Username, UserTitle, UserEmail, AccessPOS, AccessInvoices, AccessInventory, AccessOrders, AccessRevenue, AccessExpenses, AccessCustomers, AccessAdmin from tblusers WHERE Username != 'Admin';", conn))
                         using (SQLiteDataReader reader = cmd.ExecuteReader())
                         {
                             // Write header
@@ -121,7 +121,7 @@ namespace ValbeRio
             try
             {
                 string tableName = "Users";
-                SaveFileDialog dlg = new SaveFileDialog { Filter = "Excel Files|*.xlsx", FileName = $"Users_Export.xlsx" };
+                SaveFileDialog dlg = new SaveFileDialog { Filter = "Excel Files|*.xlsx", FileName = "Users_Export.xlsx" };
                 if (dlg.ShowDialog() != true) return false;
 
                 using (var workbook = new XLWorkbook())
@@ -131,7 +131,7 @@ namespace ValbeRio
                     using (var conn = new MySqlConnection(Properties.Settings.Default.MySQLString))
                     {
                         conn.Open();
-                        using (var cmd = new MySqlCommand($"SELECT UserFullName, Username, UserTitle, UserEmail, AccessPOS, AccessInvoices, AccessInventory, AccessOrders, AccessRevenue, AccessExpenses, AccessCustomers, AccessAdmin from tblusers WHERE Username != 'Admin';", conn))
+                        using (var cmd = new MySqlCommand("SELECT UserFullName, Username, UserTitle, UserEmail, AccessPOS, AccessInvoices, AccessInventory, AccessOrders, AccessRevenue, AccessExpenses, AccessCustomers, AccessAdmin from tblusers WHERE Username != 'Admin';", conn))
                         using (MySqlDataReader reader = cmd.ExecuteReader())
                         {
                             // Write header
