@@ -30,9 +30,9 @@ namespace ValbeRio.Dialogs
             try
             {
                 Regex regex = new Regex("[^0-9]+"); //regex that matches disallowed text
-                bool result = regex.IsMatch(txtInput.Text);
+                bool hasNonDigits = regex.IsMatch(txtInput.Text);
 
-                if (!result)
+                if (!hasNonDigits)
                 {
                     OrdersPage.OrderQty = Int32.Parse(this.txtInput.Text);
                     this.Close();
@@ -41,8 +41,8 @@ namespace ValbeRio.Dialogs
             }
             catch (Exception)
             {
-                mbx msby = new mbx();
-                msby.ShowMessage("Wrong Criteria! Please insert a correct number.", "POS Order list", mbx.buttons.Ok);
+                mbx mb = new mbx();
+                mb.ShowMessage("Wrong Criteria! Please insert a correct number.", "POS Order list", mbx.buttons.Ok);
                 txtInput.Text = "0";
             }
             

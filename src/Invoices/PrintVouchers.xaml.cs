@@ -69,8 +69,8 @@ namespace ValbeRio.Invoices
             // Barcode
             ContentPresenter barcodeContent = new ContentPresenter();
             barcodeContent.Margin = new Thickness(0, 10, 0, 0);
-            string[] refVouher = voucher[2].Split('-');
-            barcodeContent.Content = "*" + refVouher[2] + "*";
+            string[] refVoucher = voucher[2].Split('-');
+            barcodeContent.Content = "*" + refVoucher[2] + "*";
             barcodeContent.ContentTemplate = (DataTemplate)FindResource("BarcodeTemplate");
             printStackPanel.Children.Add(barcodeContent);
 
@@ -92,14 +92,14 @@ namespace ValbeRio.Invoices
             printStackPanel.Measure(new Size(printStackPanel.Width, double.PositiveInfinity));
             printStackPanel.Arrange(new Rect(printStackPanel.DesiredSize));
 
-            PrintDialog printdDlgExt = new PrintDialog();
+            PrintDialog printDlg = new PrintDialog();
             try
             {
                 if (!string.IsNullOrEmpty(Settings.Default.UsePrinter))
                 {
-                    printdDlgExt.PrintQueue = new PrintQueue(new PrintServer(), Settings.Default.UsePrinter);
+                    printDlg.PrintQueue = new PrintQueue(new PrintServer(), Settings.Default.UsePrinter);
                 }
-                printdDlgExt.PrintVisual(printStackPanel, "Voucher");
+                printDlg.PrintVisual(printStackPanel, "Voucher");
             }
             catch (Exception ex)
             {

@@ -29,21 +29,21 @@ namespace ValbeRio
 
         private void btnUpdateQty_Click(object sender, RoutedEventArgs e)
         {
-            int newQty = 1;
+            int qtyChange = 1;
 
             Regex regex = new Regex("[^0-9]+");
-            if (regex.IsMatch(txtNewQty.Text) == true)
+            if (regex.IsMatch(txtNewQty.Text))
             {
                 MyMessageBox.Show("Wrong input! Please insert a correct number.", "POS", "error", MessageBoxButton.OK);
                 return;
             }
             if (string.IsNullOrEmpty(txtNewQty.Text))
-                newQty = 0;
+                qtyChange = 0;
             else
-                newQty = int.Parse(txtNewQty.Text) - qty;
+                qtyChange = int.Parse(txtNewQty.Text) - qty;
 
             po.txtUPC.Text = txtUPC.Text;
-            po.AddItem(txtUPC.Text, newQty);
+            po.AddItem(txtUPC.Text, qtyChange);
             btnClose_Click(sender, e);
         }
 

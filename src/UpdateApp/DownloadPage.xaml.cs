@@ -40,16 +40,16 @@ namespace ValbeRio.UpdateApp
                 {
                     string envFolder = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
 
-                    string TestFolder = envFolder + "Temp" + @"\";
+                    string tempFolder = envFolder + "Temp" + @"\";
 
-                    if (!Directory.Exists(TestFolder))
+                    if (!Directory.Exists(tempFolder))
                     {
-                        Directory.CreateDirectory(TestFolder);
-                        path = TestFolder;
+                        Directory.CreateDirectory(tempFolder);
+                        path = tempFolder;
                     }
                 }
 
-                StartDownloadint();
+                StartDownloading();
             }
             catch (Exception ex)
             {
@@ -57,7 +57,7 @@ namespace ValbeRio.UpdateApp
             }
         }
 
-        private void StartDownloadint()
+        private void StartDownloading()
         {
             try
             {
@@ -79,10 +79,10 @@ namespace ValbeRio.UpdateApp
         {
             try
             {
-                double received = double.Parse(e.BytesReceived.ToString());
-                double total = double.Parse(e.TotalBytesToReceive.ToString());
+                double received = e.BytesReceived;
+                double total = e.TotalBytesToReceive;
                 double percentage = received / total * 100;
-                progressBar.Value = int.Parse(Math.Truncate(percentage).ToString());
+                progressBar.Value = Math.Truncate(percentage);
             }
             catch (Exception ex)
             {

@@ -82,9 +82,7 @@ namespace ValbeRio.UpdateApp
             }
             catch (Exception)
             {
-                {
-                    NavigationService?.Navigate(new MessagePage("No updates are available.", "Ok"));
-                }
+                NavigationService?.Navigate(new MessagePage("No updates are available.", "Ok"));
                 if (reader != null)
                 {
                     reader.Close();
