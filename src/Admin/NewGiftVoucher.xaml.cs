@@ -13,11 +13,11 @@ namespace ValbeRio.Admin
     /// </summary>
     public partial class NewGiftVoucher : Window
     {
-        private GiftVouchers GV;
+        private GiftVouchers giftVouchers;
         public NewGiftVoucher(GiftVouchers giftVouchers)
         {
             InitializeComponent();
-            GV = giftVouchers;
+            this.giftVouchers = giftVouchers;
         }
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
@@ -34,8 +34,8 @@ namespace ValbeRio.Admin
                     return;
                 }
 
-                decimal num;
-                if (decimal.TryParse(txtAmount.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out num) && num <= 0)
+                decimal parsedAmount;
+                if (decimal.TryParse(txtAmount.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out parsedAmount) && parsedAmount <= 0)
                 {
                     Dialogs.MyMessageBox.Show("Please add a positive amount.", "Incorrect amount", "error", MessageBoxButton.OK);
                     return;
@@ -44,13 +44,13 @@ namespace ValbeRio.Admin
                 var systemDate = DateTime.Now;
                 var inID = DoSql.ExecuteScalar<int>("SELECT IFNULL(MAX(ID), 0) FROM tblrefundvouchers;") + 1;
                 string refundVoucher = string.Format("G{0:000}-{1}-{2:00000}", int.Parse(Properties.Settings.Default.DefaultBranch), systemDate.ToString("yyMMdd"), inID);
-                double amnt = double.Parse(txtAmount.Text, CultureInfo.InvariantCulture);
+                double amount = double.Parse(txtAmount.Text, CultureInfo.InvariantCulture);
 
                 string columnNames = "VoucherDate, CustomerName, Tel, RefundVoucher, RefundVoucherAmount, AvlAmount, InvoiceNo, Status, CreatedBy, ChangedBy, NewInvNo, NewDate";
-                string columnVals = string.Format(CultureInfo.InvariantCulture, "'{0}', '{1}', '{2}', '{3}', {4}, {5},'Gift', 'O', '{6}',", systemDate.ToString("yyyy-MM-dd"), EscapeSql(txtCustomerName.Text), EscapeSql(txtCustomerContact.Text), refundVoucher, amnt, amnt, MainWindow.ActiveUser) + $"'NA', 'NA', '{systemDate.ToString("yyyy-MM-dd")}'";
+                string columnVals = string.Format(CultureInfo.InvariantCulture, "'{0}', '{1}', '{2}', '{3}', {4}, {5},'Gift', 'O', '{6}',", systemDate.ToString("yyyy-MM-dd"), EscapeSql(txtCustomerName.Text), EscapeSql(txtCustomerContact.Text), refundVoucher, amount, amount, MainWindow.ActiveUser) + $"'NA', 'NA', '{systemDate.ToString("yyyy-MM-dd")}'";
 
                 DoSql.ExecuteNonQuery($"INSERT INTO tblrefundvouchers ({columnNames}) VALUES ({columnVals});");
-                GV.Page_Loaded(sender, e);
+                giftVouchers.Page_Loaded(sender, e);
                 HandyControl.Controls.Growl.Success(new GrowlInfo { Message = "Gift voucher has been added successfully.", WaitTime = 3 });
                 Close();
             }

@@ -54,7 +54,7 @@ namespace ValbeRio
             {
                 Growl.Error(new GrowlInfo
                 {
-                    Message = $"{ex.Message}",
+                    Message = ex.Message,
                     WaitTime = 3
                 });
             }

@@ -11,13 +11,13 @@ namespace ValbeRio.Customers;
 public partial class AddEditCustomers : Page
 {
     private int id { get; set; }
-    private string[] cd { get; set; }
+    private string[] customerData { get; set; }
 
     public AddEditCustomers(int id, string[] customerData)
     {
         InitializeComponent();
         this.id = id;
-        this.cd = customerData;
+        this.customerData = customerData;
     }
 
     private void btnBack_Click(object sender, RoutedEventArgs e)
@@ -36,12 +36,12 @@ public partial class AddEditCustomers : Page
                 return;
             }
 
-            string kf = "Name, Title, Company, Address, Tel, Mobile, Email, Note";
-            string vs = $"'{EscapeSql(txtName.Text)}', '{EscapeSql(txtTitle.Text)}', '{EscapeSql(txtCompany.Text)}', '{EscapeSql(txtAddress.Text)}', '{EscapeSql(txtTel.Text)}', '{EscapeSql(txtMobile.Text)}', '{EscapeSql(txtEmail.Text)}', '{EscapeSql(txtNote.Text)}'";
+            string columns = "Name, Title, Company, Address, Tel, Mobile, Email, Note";
+            string values = $"'{EscapeSql(txtName.Text)}', '{EscapeSql(txtTitle.Text)}', '{EscapeSql(txtCompany.Text)}', '{EscapeSql(txtAddress.Text)}', '{EscapeSql(txtTel.Text)}', '{EscapeSql(txtMobile.Text)}', '{EscapeSql(txtEmail.Text)}', '{EscapeSql(txtNote.Text)}'";
 
             if (txtID.Text == "New")
             {
-                DoSql.ExecuteNonQuery($"INSERT INTO tblcustomers ({kf}) VALUES ({vs});");
+                DoSql.ExecuteNonQuery($"INSERT INTO tblcustomers ({columns}) VALUES ({values});");
                 ClearAllTextBoxes(this);
                 txtID.Text = "New";
                 txtName.Focus();
@@ -110,13 +110,13 @@ public partial class AddEditCustomers : Page
         }
 
         txtID.Text = id.ToString();
-        txtName.Text = cd[0];
-        txtTitle.Text = cd[1];
-        txtCompany.Text = cd[2];
-        txtAddress.Text = cd[3];
-        txtTel.Text = cd[4];
-        txtMobile.Text = cd[5];
-        txtEmail.Text = cd[6];
-        txtNote.Text = cd[7];
+        txtName.Text = customerData[0];
+        txtTitle.Text = customerData[1];
+        txtCompany.Text = customerData[2];
+        txtAddress.Text = customerData[3];
+        txtTel.Text = customerData[4];
+        txtMobile.Text = customerData[5];
+        txtEmail.Text = customerData[6];
+        txtNote.Text = customerData[7];
     }
 }

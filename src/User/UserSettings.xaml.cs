@@ -198,7 +198,7 @@ namespace ValbeRio.User
                 paperSize, thermalSize, hasHeader, hasFooter, MainWindow.ActiveUser));
 
             MainWindow.PaperSize = paperSize;
-            MainWindow.ThermalSize = thermalSize.ToString();
+            MainWindow.ThermalSize = thermalSize;
 
 
             if (paperSize == "Thermal" && !string.IsNullOrEmpty(cmbPrinter.Text))
