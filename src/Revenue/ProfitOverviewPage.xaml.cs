@@ -118,7 +118,7 @@ namespace ValbeRio.Revenue
                 // Bind to DataGrid
                 ProfitDataGrid.ItemsSource = reportData.DefaultView;
 
-                // Bind sum to DataGrid2
+                // Bind sum to SumProfitDataGrid
                 SumDataGrid();
             }
             catch (Exception ex)
