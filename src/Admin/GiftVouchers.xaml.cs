@@ -94,7 +94,7 @@ namespace ValbeRio.Admin
 
                 if (dv != null)
                 {
-                    dv.RowFilter = _find + " like '%" + txtFind.Text.Replace("'", "''") + "%'";
+                    dv.RowFilter = _find + " like '%" + SearchFilter.Like(txtFind.Text) + "%'";
 
                     if (string.IsNullOrEmpty(txtFind.Text) && !string.IsNullOrEmpty(dtFrom.Text) && !string.IsNullOrEmpty(dtTo.Text))
                     {
@@ -252,16 +252,18 @@ namespace ValbeRio.Admin
             VoucherPanel.Arrange(new Rect(VoucherPanel.DesiredSize));
 
             PrintDialog print_dlg = new PrintDialog();
+            PrintServer ps = null;
+            PrintQueue pq = null;
 
             try
             {
                 if (!string.IsNullOrEmpty(Properties.Settings.Default.UsePrinter))
                 {
                     // reading printers
-                    PrintServer ps = new PrintServer();
+                    ps = new PrintServer();
 
                     // select the configured printer
-                    PrintQueue pq = new PrintQueue(ps, Properties.Settings.Default.UsePrinter);
+                    pq = new PrintQueue(ps, Properties.Settings.Default.UsePrinter);
 
                     print_dlg.PrintQueue = pq;
                 }
@@ -270,6 +272,11 @@ namespace ValbeRio.Admin
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Invoices", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+            finally
+            {
+                pq?.Dispose();
+                ps?.Dispose();
             }
         }
 

@@ -134,10 +134,10 @@ namespace ValbeRio.Admin
             DataView dv = this.dgUsers.ItemsSource as DataView;
             if (dv != null)
             {
-                dv.RowFilter = "UserFullName like '%" + txtFind.Text.Replace("'", "''") + "%'";
+                dv.RowFilter = "UserFullName like '%" + SearchFilter.Like(txtFind.Text) + "%'";
                 if (dv.Count == 0) //if no results from first name, then look at usernames
                 {
-                    dv.RowFilter = "Username like '%" + txtFind.Text.Replace("'", "''") + "%'";
+                    dv.RowFilter = "Username like '%" + SearchFilter.Like(txtFind.Text) + "%'";
                 }
             }
         }

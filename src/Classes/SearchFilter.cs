@@ -13,5 +13,8 @@ namespace ValbeRio
             string escaped = Properties.Settings.Default.DBType == "SQLite" ? term.Replace("'", "''") : MySql.Data.MySqlClient.MySqlHelper.EscapeString(term);
             return $" WHERE {column} LIKE '%{escaped}%'";
         }
+
+        /// <summary>The term as text inside a DataView RowFilter LIKE pattern: quotes doubled, wildcards and brackets taken literally.</summary>
+        public static string Like(string term) => System.Text.RegularExpressions.Regex.Replace(term.Replace("'", "''"), @"[\[\]*%]", "[$0]");
     }
 }

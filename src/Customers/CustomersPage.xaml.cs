@@ -104,6 +104,11 @@ public partial class CustomersPage : Page
             try
             {
                 DataRowView dr = dgCustomers.SelectedItem as DataRowView;
+                if (dr == null)
+                {
+                    Growl.Info("Please select a customer from the table.");
+                    return;
+                }
                 int id = int.Parse(dr[0].ToString());
 
                 DoSql.ExecuteNonQuery($"DELETE FROM tblcustomers WHERE Id={id};");

@@ -76,8 +76,8 @@ namespace ValbeRio.Expenses
                     //Read file into a byte array
                     byte[] photo;
                     photo = File.ReadAllBytes(ofd.FileName);
-                    MySqlConnection conn = new MySqlConnection(strConnection);
-                    MySqlCommand cmd = new MySqlCommand("INSERT INTO tblexpenseattachements (ExpenseCode, " +
+                    using MySqlConnection conn = new MySqlConnection(strConnection);
+                    using MySqlCommand cmd = new MySqlCommand("INSERT INTO tblexpenseattachements (ExpenseCode, " +
                         "ExpenseAttachment, FileName) VALUES (@code, @photo, @name)", conn);
                     cmd.Parameters.AddWithValue("@code", ExpCode);
                     cmd.Parameters.Add("@photo", MySqlDbType.Binary).Value = photo;
@@ -117,8 +117,8 @@ namespace ValbeRio.Expenses
                     //Read file into a byte array
                     byte[] photo;
                     photo = File.ReadAllBytes(ofd.FileName);
-                    SQLiteConnection conn = new SQLiteConnection("Data Source=" + strConnection + ";Version=3");
-                    SQLiteCommand cmd = new SQLiteCommand("INSERT INTO tblexpenseattachements (ExpenseCode, " +
+                    using SQLiteConnection conn = new SQLiteConnection("Data Source=" + strConnection + ";Version=3");
+                    using SQLiteCommand cmd = new SQLiteCommand("INSERT INTO tblexpenseattachements (ExpenseCode, " +
                         "ExpenseAttachment, FileName) VALUES (@code, @photo, @name)", conn);
                     cmd.Parameters.AddWithValue("@code", ExpCode);
                     cmd.Parameters.Add("@photo", System.Data.DbType.Binary).Value = photo;

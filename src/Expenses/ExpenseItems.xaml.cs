@@ -26,7 +26,7 @@ namespace ValbeRio.Expenses
         
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            Regex regex = new Regex(@"^[.][0-9]+$|^[0-9]*[.]{0,1}[0-9]*$");
+            Regex regex = new Regex(@"^[.][0-9]+$|^[0-9]+[.]{0,1}[0-9]*$|^$");
 
             if (!regex.IsMatch(txtCost.Text))
             {

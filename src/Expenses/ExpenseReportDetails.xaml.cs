@@ -65,6 +65,8 @@ namespace ValbeRio.Expenses
                 dgItems.Items.Refresh();
                 if (isFirstRun)
                 {
+                    listAdd.Clear();
+                    listUpdate.Clear();
                     readData(expCode);
                     calculateCost();
                     calculateItems();

@@ -37,7 +37,7 @@ namespace ValbeRio.Expenses
                     ExpenseCode = row.Row["ExpenseCode"].ToString(),
                     Purpose = row.Row["BusinessPurpose"].ToString(),
                     Status = row.Row["Status"].ToString(),
-                    Expense = row.Row["TotalExpenses"].ToString()
+                    Expense = Convert.ToDouble(row.Row["TotalExpenses"])
                 });
             }
 
@@ -239,6 +239,6 @@ namespace ValbeRio.Expenses
         public string ExpenseCode { get;set; }
         public string Purpose { get; set; }
         public string Status { get;set;}
-        public string Expense{get;set;}
+        public double Expense{get;set;}
     }
 }

@@ -82,9 +82,10 @@ namespace ValbeRio.Invoices
 
         private void btnPreviewInvoice_Click(object sender, RoutedEventArgs e)
         {
-            if (dgInvoice.Items.Count == 0 || dgInvoice == null)
+            if (dgInvoice == null || dgInvoice.Items.Count == 0)
             {
                 MessageBox.Show("Invoice has no itmes.", "Invoices", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
             }
 
             if (MainWindow.PaperSize.Equals("Thermal"))
@@ -213,7 +214,7 @@ namespace ValbeRio.Invoices
                 var dv = dgInvoice.ItemsSource as DataView;
                 if (dv != null)
                 {
-                    dv.RowFilter = "ItemUPC like '%" + this.txtUPC.Text.Replace("'", "''") + "%'";
+                    dv.RowFilter = "ItemUPC like '%" + SearchFilter.Like(this.txtUPC.Text) + "%'";
                 }
             }
         }

@@ -308,17 +308,24 @@ namespace ValbeRio.Invoices
                 printStackPanel.Arrange(new Rect(printStackPanel.DesiredSize));
 
                 PrintDialog printDlg = new PrintDialog();
+                PrintServer server = null;
+                PrintQueue queue = null;
                 try
                 {
                     if (!string.IsNullOrEmpty(Settings.Default.UsePrinter))
                     {
-                        printDlg.PrintQueue = new PrintQueue(new PrintServer(), Settings.Default.UsePrinter);
+                        printDlg.PrintQueue = queue = new PrintQueue(server = new PrintServer(), Settings.Default.UsePrinter);
                     }
                     printDlg.PrintVisual(printStackPanel, "Voucher");
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message, "Invoices", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+                finally
+                {
+                    queue?.Dispose();
+                    server?.Dispose();
                 }
             }
             else

@@ -289,7 +289,7 @@ namespace ValbeRio
                 return;
             }
 
-            DataTable voucher = DoSql.ExecuteReader("SELECT * FROM tblrefundvouchers WHERE RefundVoucher LIKE '%" + txtVoucher.Text.Replace("'", "''") + "';");
+            DataTable voucher = DoSql.ExecuteReader("SELECT * FROM tblrefundvouchers WHERE Status = 'O' AND RefundVoucher LIKE '%" + txtVoucher.Text.Replace("'", "''") + "';");
             if (voucher == null)
             {
                 return;

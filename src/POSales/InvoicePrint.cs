@@ -218,15 +218,22 @@ namespace ValbeRio.POSales
             receipt.Arrange(new Rect(receipt.DesiredSize));
 
             var dialog = new PrintDialog();
+            PrintServer server = null;
+            PrintQueue queue = null;
             try
             {
                 if (!string.IsNullOrEmpty(Properties.Settings.Default.UsePrinter))
-                    dialog.PrintQueue = new PrintQueue(new PrintServer(), Properties.Settings.Default.UsePrinter);
+                    dialog.PrintQueue = queue = new PrintQueue(server = new PrintServer(), Properties.Settings.Default.UsePrinter);
                 dialog.PrintVisual(receipt, "Invoice " + invNo + " " + invDate);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Invoices", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                queue?.Dispose();
+                server?.Dispose();
             }
         }
     }

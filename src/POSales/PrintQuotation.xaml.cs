@@ -42,6 +42,7 @@ namespace ValbeRio.POSales
             DocumentViewer viewer = new DocumentViewer();
 
             win.Owner = Application.Current.MainWindow;            
+            win.Closed += (s, e) => OnClosed(e);
             viewer.Zoom = 100;
             win.Content = viewer;
 
@@ -77,7 +78,7 @@ namespace ValbeRio.POSales
                 newdatagrid.HorizontalAlignment = HorizontalAlignment.Center;
                 newdatagrid.AutoGenerateColumns = false;
                 newdatagrid.AlternatingRowBackground = Brushes.WhiteSmoke;
-                newdatagrid.AlternationCount = 1;
+                newdatagrid.AlternationCount = 2;
                 newdatagrid.RowHeight = 22.0;
                 newdatagrid.RowHeaderWidth = 0;
                 newdatagrid.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;

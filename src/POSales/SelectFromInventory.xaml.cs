@@ -242,7 +242,7 @@ namespace ValbeRio
             DataView dv = dgInv.ItemsSource as DataView;
             string searchBy = cmbSearch.Text == "Product Name" ? "ItemDescription" : cmbSearch.Text == "Vendor Name" ? "ItemVendorName" : cmbSearch.Text == "Code No." ? "ItemCode" : "ItemUPC";
             if (dv != null)
-                dv.RowFilter = searchBy + " like '%" + (txtSearch.Text ?? "").Replace("'", "''") + "%'";
+                dv.RowFilter = searchBy + " like '%" + SearchFilter.Like(txtSearch.Text ?? "") + "%'";
 
             SelectAddedItems();
         }

@@ -29,10 +29,10 @@ namespace ValbeRio
 
         private void btnUpdateQty_Click(object sender, RoutedEventArgs e)
         {
-            int qtyChange = 1;
+            int qtyChange = 1, newQty = 0;
 
             Regex regex = new Regex("[^0-9]+");
-            if (regex.IsMatch(txtNewQty.Text))
+            if (regex.IsMatch(txtNewQty.Text) || txtNewQty.Text != "" && !int.TryParse(txtNewQty.Text, out newQty))
             {
                 MyMessageBox.Show("Wrong input! Please insert a correct number.", "POS", "error", MessageBoxButton.OK);
                 return;
@@ -40,7 +40,7 @@ namespace ValbeRio
             if (string.IsNullOrEmpty(txtNewQty.Text))
                 qtyChange = 0;
             else
-                qtyChange = int.Parse(txtNewQty.Text) - qty;
+                qtyChange = newQty - qty;
 
             po.txtUPC.Text = txtUPC.Text;
             po.AddItem(txtUPC.Text, qtyChange);
