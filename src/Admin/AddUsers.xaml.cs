@@ -35,14 +35,14 @@ namespace ValbeRio.Admin
             }
 
             string strFullname  = txtFullName.Text;
-            string strUsername  = txtUsername.Text;
+            string strUsername  = txtUsername.Text.Trim();
             string strPassword  = HashPassword(txtPassword.Password);
             string strTitle     = txtTitle.Text;
             string strEmail     = txtEmail.Text;
 
             if (	string.IsNullOrEmpty(strFullname) 
 				|| 	string.IsNullOrEmpty(strUsername) 
-				||	string.IsNullOrEmpty(strPassword) 
+				||	string.IsNullOrEmpty(txtPassword.Password) 
 				||	string.IsNullOrEmpty(strTitle))
             {
                 MsgBox.Show("All fields: Name, Usename, Password and Title are required.", "Admin", "Info", MessageBoxButton.OK);
@@ -84,9 +84,9 @@ namespace ValbeRio.Admin
                 return;
             }
 
-            var addedUsername       = dt.DefaultView[0]["Username"].ToString();
+            var addedUserID         = dt.DefaultView[0]["UserID"].ToString();
 
-            txtStatus.Text          = $"* User has been added under ID# {addedUsername}";
+            txtStatus.Text          = $"* User has been added under ID# {addedUserID}";
             txtStatus.Visibility    = Visibility.Visible;   
             btnAddMore.Visibility   = Visibility.Visible; 
             btnCancel.Content       = "Close"; 

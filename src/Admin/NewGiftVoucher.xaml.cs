@@ -35,7 +35,7 @@ namespace ValbeRio.Admin
                 }
 
                 decimal parsedAmount;
-                if (decimal.TryParse(txtAmount.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out parsedAmount) && parsedAmount <= 0)
+                if (!decimal.TryParse(txtAmount.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out parsedAmount) || parsedAmount <= 0)
                 {
                     Dialogs.MyMessageBox.Show("Please add a positive amount.", "Incorrect amount", "error", MessageBoxButton.OK);
                     return;

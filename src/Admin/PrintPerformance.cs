@@ -21,8 +21,8 @@ namespace ValbeRio.Admin
         public static void Print(FrameworkElement header, DataGrid grid, FrameworkElement footer, PrintDialog printDialog)
         {
             //get the max height of header and footer and minus from the whole page
-            if (header != null) headerHeight = header.Height;
-            if (footer != null) footerHeight = footer.Height;
+            headerHeight = header != null ? header.Height : 0;
+            footerHeight = footer != null ? footer.Height : 0;
             int gridcount = 0;
             currentpage = 1;
             //get the max numbers of rows per page
@@ -48,7 +48,7 @@ namespace ValbeRio.Admin
                 cloneGrid.HorizontalAlignment = HorizontalAlignment.Center;
                 cloneGrid.AutoGenerateColumns = false;
                 cloneGrid.AlternatingRowBackground = Brushes.WhiteSmoke;
-                cloneGrid.AlternationCount = 1;
+                cloneGrid.AlternationCount = 2;
                 cloneGrid.RowHeight = 22;
                 cloneGrid.RowHeaderWidth = 0;
                 cloneGrid.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;

@@ -89,6 +89,7 @@ namespace ValbeRio.Admin
             catch (Exception ex)
             {
                 MessageBox.Show("Error: " + ex.Message, "Admin", MessageBoxButton.OK, MessageBoxImage.Error);
+                throw;
             }
 
         }
@@ -119,6 +120,7 @@ namespace ValbeRio.Admin
             catch (Exception ex)
             {
                 MessageBox.Show("Error: " + ex.Message, "Admin", MessageBoxButton.OK, MessageBoxImage.Error);
+                throw;
             }
         }
         private void Markup()
@@ -138,6 +140,7 @@ namespace ValbeRio.Admin
             catch (Exception ex)
             {
                 MessageBox.Show("Error: " + ex.Message, "Admin", MessageBoxButton.OK, MessageBoxImage.Error);
+                throw;
             }
         }
         private void Discount()
@@ -156,6 +159,7 @@ namespace ValbeRio.Admin
             catch (Exception ex)
             {
                 MessageBox.Show("Error: " + ex.Message, "Admin", MessageBoxButton.OK, MessageBoxImage.Error);
+                throw;
             }
         }
 
@@ -367,12 +371,6 @@ namespace ValbeRio.Admin
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
 
-            //Load Settings
-            strMaxDay = txtMaxDaysToRefund.Text;
-            strCurrency = txtCurrency.Text;
-            strTax = txtTax.Text;
-            strDiscount = txtDiscount.Text;
-            strMarkup = txtMarkup.Text;
             switch (ValbeRio.Properties.Settings.Default.EncodingType)
             {
                 case "ClearText":
@@ -430,6 +428,13 @@ namespace ValbeRio.Admin
             {
                 MessageBox.Show("Error: " + ex.Message, "Admin", MessageBoxButton.OK, MessageBoxImage.Information);
             }
+
+            //Load Settings
+            strMaxDay = txtMaxDaysToRefund.Text;
+            strCurrency = txtCurrency.Text;
+            strTax = txtTax.Text;
+            strDiscount = txtDiscount.Text;
+            strMarkup = txtMarkup.Text;
         }
         private void UpdateInventory()
         {
@@ -445,20 +450,26 @@ namespace ValbeRio.Admin
             double _discount =double.Parse(txtDiscount.Text.Replace("%", ""));
             double _tax =double.Parse( txtTax.Text.Replace("%", ""));
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-            foreach (DataRow row in dt.Rows)
+            try
             {
-                _itemUPC = row["ItemUPC"].ToString();
-                _itemPrice =double.Parse( row["ItemPrice"].ToString());
-                int _taxCode = int.Parse(row["ItemTaxCode"].ToString());
+                foreach (DataRow row in dt.Rows)
+                {
+                    _itemUPC = row["ItemUPC"].ToString();
+                    _itemPrice =double.Parse( row["ItemPrice"].ToString());
+                    int _taxCode = int.Parse(row["ItemTaxCode"].ToString());
 
-                double discountValue = _itemPrice * _discount / 100;
-                double taxValue = _taxCode == 1 ? (_itemPrice - discountValue) * _tax / 100 : 0;
-                double netSalesValue = _itemPrice - discountValue + taxValue;
+                    double discountValue = _itemPrice * _discount / 100;
+                    double taxValue = _taxCode == 1 ? (_itemPrice - discountValue) * _tax / 100 : 0;
+                    double netSalesValue = _itemPrice - discountValue + taxValue;
 
-                DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblinventory SET ItemNetSales= {netSalesValue}, ItemDiscount= {(_discount / 100)}, ItemTax={(_tax / 100)} WHERE ItemUPC='{_itemUPC.Replace("'", "''")}';"));
+                    DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblinventory SET ItemNetSales= {netSalesValue}, ItemDiscount= {(_discount / 100)}, ItemTax={(_tax / 100)} WHERE ItemUPC='{_itemUPC.Replace("'", "''")}';"));
 
+                }
             }
-           Mouse.OverrideCursor = null;
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
        
         }
         private void UpdateDefaultMarkup()
@@ -467,14 +478,20 @@ namespace ValbeRio.Admin
             double markup = double.Parse(txtMarkup.Text.Replace("%", ""));
 
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-            foreach (DataRow row in dt.Rows)
+            try
             {
-                double price = double.Parse(row["ItemCost"].ToString());
-                double newPrice = price + (price * markup / 100);
+                foreach (DataRow row in dt.Rows)
+                {
+                    double price = double.Parse(row["ItemCost"].ToString());
+                    double newPrice = price + (price * markup / 100);
 
-                DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblinventory SET ItemPrice= {newPrice} WHERE ItemUPC='{row["ItemUPC"].ToString().Replace("'", "''")}';"));
+                    DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblinventory SET ItemPrice= {newPrice} WHERE ItemUPC='{row["ItemUPC"].ToString().Replace("'", "''")}';"));
+                }
             }
-            Mouse.OverrideCursor = null;
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
         }
     }
 }

@@ -30,11 +30,11 @@ namespace ValbeRio
             {
                 if (useMySql)
                 {
-                    ExecuteCompanyMySql("INSERT INTO tblcompany (CoName, CoCr, CoVAT, CoAddress, CoTel, CoEmail, CoWebsite, CoInvTitle, CoFooterLine, CoPolicy) "
-                        + "VALUES (@CoName, @CoCr, @CoVAT, @CoAddress, @CoTel, @CoEmail, @CoWebsite, @CoInvTitle, @CoFooterLine, @CoPolicy);", null);
+                    if (!ExecuteCompanyMySql("INSERT INTO tblcompany (CoName, CoCr, CoVAT, CoAddress, CoTel, CoEmail, CoWebsite, CoInvTitle, CoFooterLine, CoPolicy) "
+                        + "VALUES (@CoName, @CoCr, @CoVAT, @CoAddress, @CoTel, @CoEmail, @CoWebsite, @CoInvTitle, @CoFooterLine, @CoPolicy);", null)) return;
                     branches.Clear();
                     LoadData();
-                    BranchNavigate(branches.Count - 1);
+                    BranchNavigate(nav = branches.Count - 1);
                     stackSavedSuccessfully.Visibility = Visibility.Visible;
                     return;
                 }
@@ -66,18 +66,18 @@ namespace ValbeRio
                 DoSql.ExecuteNonQuery(sql);
                 branches.Clear();
                 LoadData();
-                BranchNavigate(branches.Count - 1);
+                BranchNavigate(nav = branches.Count - 1);
             }
             else
             {
                 int coid = int.Parse(txtBranch.Text);
                 if (useMySql)
                 {
-                    ExecuteCompanyMySql("UPDATE tblcompany SET CoName = @CoName, CoCr = @CoCr, CoVAT = @CoVAT, CoAddress = @CoAddress, CoTel = @CoTel, "
-                        + "CoEmail = @CoEmail, CoWebsite = @CoWebsite, CoInvTitle = @CoInvTitle, CoFooterLine = @CoFooterLine, CoPolicy = @CoPolicy WHERE CoID = @CoID;", coid);
+                    if (!ExecuteCompanyMySql("UPDATE tblcompany SET CoName = @CoName, CoCr = @CoCr, CoVAT = @CoVAT, CoAddress = @CoAddress, CoTel = @CoTel, "
+                        + "CoEmail = @CoEmail, CoWebsite = @CoWebsite, CoInvTitle = @CoInvTitle, CoFooterLine = @CoFooterLine, CoPolicy = @CoPolicy WHERE CoID = @CoID;", coid)) return;
                     branches.Clear();
                     LoadData();
-                    BranchNavigate(nav);
+                    BranchNavigate(nav = branches.FindIndex(b => b.CoID == coid));
                     stackSavedSuccessfully.Visibility = Visibility.Visible;
                     return;
                 }
@@ -99,14 +99,14 @@ namespace ValbeRio
 
                 branches.Clear();
                 LoadData();
-                BranchNavigate(nav);
+                BranchNavigate(nav = branches.FindIndex(b => b.CoID == coid));
             }
 
             stackSavedSuccessfully.Visibility = Visibility.Visible;
 
         }
 
-        private void ExecuteCompanyMySql(string sql, int? coid)
+        private bool ExecuteCompanyMySql(string sql, int? coid)
         {
             try
             {
@@ -127,10 +127,12 @@ namespace ValbeRio
                     con.Open();
                     cmd.ExecuteNonQuery();
                 }
+                return true;
             }
             catch (Exception exp)
             {
                 System.Windows.MessageBox.Show(exp.Message);
+                return false;
             }
         }
 
@@ -291,7 +293,7 @@ namespace ValbeRio
 
         private void btnLast_Click(object sender, RoutedEventArgs e)
         {
-            nav = branches.Count - 1;
+            nav = Math.Max(branches.Count - 1, 0);
             BranchNavigate(nav);
         }
 
@@ -315,9 +317,9 @@ namespace ValbeRio
                     try
                     {
                         byte[] img = File.ReadAllBytes(dlg.FileName);
-                        MySqlConnection con = new MySqlConnection(Settings.Default.MySQLString);
+                        using MySqlConnection con = new MySqlConnection(Settings.Default.MySQLString);
 
-                        MySqlCommand cmd = new MySqlCommand("UPDATE tblcompany SET CoLogo= @photo WHERE CoID= 1;", con);
+                        using MySqlCommand cmd = new MySqlCommand("UPDATE tblcompany SET CoLogo= @photo WHERE CoID= 1;", con);
                         cmd.Parameters.Add("@photo", MySqlDbType.Binary).Value = img;
                         if (con.State != ConnectionState.Open) con.Open();
                         cmd.ExecuteNonQuery();
@@ -397,6 +399,11 @@ namespace ValbeRio
             try
             {
                 int index = branches.FindIndex(s => s.CoID == int.Parse(ValbeRio.Properties.Settings.Default.DefaultBranch));
+                if (index < 0)
+                {
+                    System.Windows.MessageBox.Show("Default branch " + ValbeRio.Properties.Settings.Default.DefaultBranch + " was not found.");
+                    return;
+                }
                 BranchNavigate(index);
                 nav = index;
             }

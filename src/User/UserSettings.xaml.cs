@@ -220,10 +220,11 @@ namespace ValbeRio.User
             stackThermalSize.Visibility = System.Windows.Visibility.Visible;
             cmbThermalSize.SelectedIndex = 0;
 
-            LocalPrintServer pServers = new LocalPrintServer();
+            using LocalPrintServer pServers = new LocalPrintServer();
 
-            PrintQueueCollection pQueues = pServers.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections });
+            using PrintQueueCollection pQueues = pServers.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections });
 
+            cmbPrinter.Items.Clear();
             foreach (PrintQueue pQueue in pQueues)
                 cmbPrinter.Items.Add(pQueue.Name);
 
