@@ -36,16 +36,19 @@ namespace ValbeRio
             sql.Add(tblusers());
             #endregion
 
+            MySqlConnection myConnection = null;
             try
             {
                 string databaseName = "`" + cs[2].Replace("`", "``") + "`";
-                var myConnection = new MySqlConnection("Server = " + cs[0] + "; Port = " + cs[1] + "; Uid = " + cs[3] + "; Pwd = " + cs[4] + ";");
+                var server = new MySqlConnectionStringBuilder { Server = cs[0], Port = uint.Parse(cs[1]), UserID = cs[3], Password = cs[4] };
+                myConnection = new MySqlConnection(server.ConnectionString);
                 myConnection.Open();
                 var command = new MySqlCommand("CREATE DATABASE IF NOT EXISTS " + databaseName + ";", myConnection);
                 command.ExecuteNonQuery();
 
                 myConnection.Close();
-                myConnection = new MySqlConnection("Server = " + cs[0] + "; Port = " + cs[1] + "; Database= " + cs[2] + "; Uid = " + cs[3] + "; Pwd = " + cs[4] + ";");
+                server.Database = cs[2];
+                myConnection = new MySqlConnection(server.ConnectionString);
                 myConnection.Open();
                 command = new MySqlCommand("USE " + databaseName + ";", myConnection);
                 command.ExecuteNonQuery();
@@ -93,6 +96,7 @@ namespace ValbeRio
             }
             finally
             {
+                myConnection?.Dispose();
                 Mouse.OverrideCursor = null;
             }
 

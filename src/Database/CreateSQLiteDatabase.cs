@@ -36,7 +36,7 @@ namespace ValbeRio.Database
                 }
                 filePath = filePath + @"\";
                 SQLiteConnection.CreateFile(filePath + dbname);
-                SQLiteConnection sqLiteConnection = new SQLiteConnection($"Data Source={filePath + dbname};Version=3;");
+                using SQLiteConnection sqLiteConnection = new SQLiteConnection($"Data Source={filePath + dbname};Version=3;");
 
                 sqLiteConnection.Open();
                 foreach (string sql in sqlCmd)

@@ -88,6 +88,11 @@ namespace ValbeRio.Database
                         }
                         return (T)Convert.ChangeType(mySqlCommand.ExecuteScalar(), typeof(T));
                     }
+                    catch (MySqlException ex)
+                    {
+                        MyMessageBox.Show(ex.Message, "Database Error", "Error", MessageBoxButton.OK);
+                        return (T)Convert.ChangeType(0, typeof(T));
+                    }
                     catch (Exception)
                     {
                         return (T)Convert.ChangeType(0, typeof(T));

@@ -94,7 +94,7 @@ namespace ValbeRio.Database
 
                 Mouse.OverrideCursor = Cursors.Wait;
                 DateTime d = DateTime.Now;
-                string dbDate = "poslite_" + d.ToString("ddMMyy") + d.ToString("hh") + d.ToString("mm");
+                string dbDate = "poslite_" + d.ToString("ddMMyy") + d.ToString("HH") + d.ToString("mm");
                 string[] data = { txtServer.Text, txtPort.Text, dbDate, txtUid.Text, txtPassword.Password };
                 var createDatabase = new CreateMySQLDatabase();
                 createDatabase.Main(data);
@@ -186,9 +186,9 @@ namespace ValbeRio.Database
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 string SQL = "select SCHEMA_NAME from information_schema.SCHEMATA;";
-                string mySqlString = "Server=" + txtServer.Text + ";" + "Port=" + txtPort.Text + ";" + "Uid=" + txtUid.Text + ";" + "Pwd=" + txtPassword.Password + ";";
-                var conn = new MySqlConnection(mySqlString);
-                var cmd = new MySqlCommand(SQL, conn);
+                string mySqlString = new MySqlConnectionStringBuilder { Server = txtServer.Text, Port = uint.Parse(txtPort.Text), UserID = txtUid.Text, Password = txtPassword.Password }.ConnectionString;
+                using var conn = new MySqlConnection(mySqlString);
+                using var cmd = new MySqlCommand(SQL, conn);
 
                 if (conn.State != ConnectionState.Open)
                 {
@@ -211,11 +211,11 @@ namespace ValbeRio.Database
                 if (txtDB.Items.Count > 0)
                     txtDB.SelectedIndex = 0;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 Mouse.OverrideCursor = null;
                 mbx dbMessage = new mbx() { Height = 240 };
-                dbMessage.ShowMessage("Username or password is incorrect.\nPlease check and try again.", "Database Tool", mbx.buttons.Ok);
+                dbMessage.ShowMessage(ex is MySqlException { Number: 1045 } ? "Username or password is incorrect.\nPlease check and try again." : ex.Message, "Database Tool", mbx.buttons.Ok);
             }
             finally
             {
@@ -234,9 +234,9 @@ namespace ValbeRio.Database
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 string SQL = "DROP DATABASE `" + txtDB.Text.Replace("`", "``") + "`;";
-                string mySqlString = "Server=" + txtServer.Text + ";" + "Port=" + txtPort.Text + ";" + "Uid=" + txtUid.Text + ";" + "Pwd=" + txtPassword.Password + ";";
-                var conn = new MySqlConnection(mySqlString);
-                var cmd = new MySqlCommand(SQL, conn);
+                string mySqlString = new MySqlConnectionStringBuilder { Server = txtServer.Text, Port = uint.Parse(txtPort.Text), UserID = txtUid.Text, Password = txtPassword.Password }.ConnectionString;
+                using var conn = new MySqlConnection(mySqlString);
+                using var cmd = new MySqlCommand(SQL, conn);
 
                 if (conn.State != ConnectionState.Open)
                 {

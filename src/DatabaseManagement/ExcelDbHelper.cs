@@ -58,7 +58,7 @@ namespace ValbeRio
         {
             try
             {
-                OpenFileDialog dlg = new OpenFileDialog { Filter = "Excel Files|*.xlsx;*.xls" };
+                OpenFileDialog dlg = new OpenFileDialog { Filter = "Excel Files|*.xlsx" };
                 if (dlg.ShowDialog() != true) return false;
 
                 using (var workbook = new XLWorkbook(dlg.FileName))
@@ -78,7 +78,7 @@ namespace ValbeRio
                         using (var transaction = conn.BeginTransaction())
                         {
                             // Delete all previous data
-                            new SQLiteCommand($"DELETE FROM {tableName}", conn).ExecuteNonQuery();
+                            using (var delete = new SQLiteCommand($"DELETE FROM {tableName}", conn)) delete.ExecuteNonQuery();
 
                             // For each row (skip header)
                             foreach (var row in range.Rows().Skip(1))
@@ -107,8 +107,9 @@ namespace ValbeRio
 
                 return true;
             }
-            catch
+            catch (System.Exception ex)
             {
+                Dialogs.MyMessageBox.Show(ex.Message, "Import", "Error", System.Windows.MessageBoxButton.OK);
                 return false;
             }
         }
@@ -162,7 +163,7 @@ namespace ValbeRio
         {
             try
             {
-                OpenFileDialog dlg = new OpenFileDialog { Filter = "Excel Files|*.xlsx;*.xls" };
+                OpenFileDialog dlg = new OpenFileDialog { Filter = "Excel Files|*.xlsx" };
                 if (dlg.ShowDialog() != true) return false;
 
                 using (var workbook = new XLWorkbook(dlg.FileName))
@@ -181,7 +182,7 @@ namespace ValbeRio
                         using (var transaction = conn.BeginTransaction())
                         {
                             // Remove all previous value
-                            new MySqlCommand($"DELETE FROM {tableName}", conn, transaction).ExecuteNonQuery();
+                            using (var delete = new MySqlCommand($"DELETE FROM {tableName}", conn, transaction)) delete.ExecuteNonQuery();
 
                             // Data
                             foreach (var row in range.Rows().Skip(1))
@@ -209,8 +210,9 @@ namespace ValbeRio
 
                 return true;
             }
-            catch
+            catch (System.Exception ex)
             {
+                Dialogs.MyMessageBox.Show(ex.Message, "Import", "Error", System.Windows.MessageBoxButton.OK);
                 return false;
             }
         }

@@ -63,7 +63,7 @@ namespace ValbeRio
         {
             try
             {
-                OpenFileDialog dlg = new OpenFileDialog { Filter = "Excel Files|*.xlsx;*.xls" };
+                OpenFileDialog dlg = new OpenFileDialog { Filter = "Excel Files|*.xlsx" };
                 if (dlg.ShowDialog() != true) return false;
 
                 using (var workbook = new XLWorkbook(dlg.FileName))
@@ -76,7 +76,7 @@ namespace ValbeRio
                         conn.Open();
 
                         // Get column headers from first row
-                        var headers = range.Row(1).Cells().Select(c => c.Value.ToString()).ToList();
+                        var headers = range.Row(1).Cells().Select(c => c.Value.ToString().Trim()).ToList();
                         if (!headers.All(IsSafeColumnName)) return false;
 
                         // Start a transaction for better performance
@@ -109,8 +109,9 @@ namespace ValbeRio
 
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                Dialogs.MyMessageBox.Show(ex.Message, "Import", "Error", System.Windows.MessageBoxButton.OK);
                 return false;
             }
         }
@@ -164,7 +165,7 @@ namespace ValbeRio
         {
             try
             {
-                OpenFileDialog dlg = new OpenFileDialog { Filter = "Excel Files|*.xlsx;*.xls" };
+                OpenFileDialog dlg = new OpenFileDialog { Filter = "Excel Files|*.xlsx" };
                 if (dlg.ShowDialog() != true) return false;
 
                 using (var workbook = new XLWorkbook(dlg.FileName))
@@ -177,7 +178,7 @@ namespace ValbeRio
                         conn.Open();
 
                         // Get column headers from first row
-                        var headers = range.Row(1).Cells().Select(c => c.Value.ToString()).ToList();
+                        var headers = range.Row(1).Cells().Select(c => c.Value.ToString().Trim()).ToList();
                         if (!headers.All(h => IsSafeColumnName(h.Trim()))) return false;
 
                         // Start a transaction for better performance
@@ -210,8 +211,9 @@ namespace ValbeRio
 
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                Dialogs.MyMessageBox.Show(ex.Message, "Import", "Error", System.Windows.MessageBoxButton.OK);
                 return false;
             }
         }

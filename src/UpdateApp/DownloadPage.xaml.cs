@@ -45,8 +45,8 @@ namespace ValbeRio.UpdateApp
                     if (!Directory.Exists(tempFolder))
                     {
                         Directory.CreateDirectory(tempFolder);
-                        path = tempFolder;
                     }
+                    path = tempFolder;
                 }
 
                 StartDownloading();
@@ -92,6 +92,12 @@ namespace ValbeRio.UpdateApp
 
         private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            (sender as WebClient)?.Dispose();
+            if (e.Error != null)
+            {
+                NavigationService?.Navigate(new MessagePage(e.Error.Message, "Ok"));
+                return;
+            }
             try
             {
                 CloseConnection();

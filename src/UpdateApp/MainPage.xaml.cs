@@ -80,9 +80,9 @@ namespace ValbeRio.UpdateApp
                 }
                 Mouse.OverrideCursor = null;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                NavigationService?.Navigate(new MessagePage("No updates are available.", "Ok"));
+                NavigationService?.Navigate(new MessagePage(ex.Message, "Ok"));
                 if (reader != null)
                 {
                     reader.Close();
