@@ -112,7 +112,7 @@ namespace ValbeRio.Admin
                 // Set Value to Sql DB.
                 double _tax = double.Parse(txtTax.Text.Replace("%", "")) / 100;
                 DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblsettings SET SettingPercent='{_tax}' WHERE SettingsID= 3;"));
-                txtTax.Text = _tax.ToString("0%");
+                txtTax.Text = _tax.ToString("0.##########%");
 
                 UpdateInventory();
 
@@ -131,7 +131,7 @@ namespace ValbeRio.Admin
                 // Set Value to Sql DB.
                 double _markup = double.Parse(txtMarkup.Text.Replace("%", "")) / 100;
                 DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblsettings SET SettingPercent='{_markup}' WHERE SettingsID=5;"));
-                txtMarkup.Text = _markup.ToString("0%");
+                txtMarkup.Text = _markup.ToString("0.##########%");
 
 
                 UpdateInventory();
@@ -151,7 +151,7 @@ namespace ValbeRio.Admin
                 // Set Value to Sql DB.
                 double _discount = double.Parse(txtDiscount.Text.Replace("%", "")) / 100;
                 DoSql.ExecuteNonQuery(FormattableString.Invariant($"UPDATE tblsettings SET SettingPercent='{_discount}' WHERE SettingsID=4;"));
-                txtDiscount.Text = _discount.ToString("0%");
+                txtDiscount.Text = _discount.ToString("0.##########%");
 
                 UpdateInventory();
 

@@ -54,15 +54,15 @@ namespace ValbeRio.Revenue
                                    strftime('%Y', d.InvDate) AS year,
                                    strftime('%m', d.InvDate) AS month,
                                    IFNULL(SUM(t1.InvQtySold), 0) AS totalQtySold,
-                                   IFNULL(SUM(t1.InvPrice), 0) AS totalGrossSalesAmount,
-	                               IFNULL(SUM(t1.InvDiscount), 0) AS totalDiscounts,
-                                   IFNULL(SUM(t1.InvTotalPrice), 0) AS totalNetSales,
-                                   IFNULL(SUM(t1.InvTax), 0) AS totalTaxes,
-                                   IFNULL(SUM(t1.InvNet), 0) AS totalNetRevenue,
-                                   IFNULL(SUM(t1.InvTotalCost), 0) AS totalCost,
-                                   IFNULL(SUM(t1.InvNet), 0) - IFNULL(SUM(t1.InvTotalCost), 0) AS grossProfit,
-                                   IFNULL(SUM(t2.TotalExpenses), 0) AS totalExpenses,
-                                   IFNULL(SUM(t1.InvNet), 0) - IFNULL(SUM(t1.InvTotalCost), 0) - IFNULL(SUM(t2.TotalExpenses), 0) AS netProfit
+                                   IFNULL(SUM(t1.InvPrice), 0.0) AS totalGrossSalesAmount,
+	                               IFNULL(SUM(t1.InvDiscount), 0.0) AS totalDiscounts,
+                                   IFNULL(SUM(t1.InvTotalPrice), 0.0) AS totalNetSales,
+                                   IFNULL(SUM(t1.InvTax), 0.0) AS totalTaxes,
+                                   IFNULL(SUM(t1.InvNet), 0.0) AS totalNetRevenue,
+                                   IFNULL(SUM(t1.InvTotalCost), 0.0) AS totalCost,
+                                   IFNULL(SUM(t1.InvNet), 0.0) - IFNULL(SUM(t1.InvTotalCost), 0.0) AS grossProfit,
+                                   IFNULL(SUM(t2.TotalExpenses), 0.0) AS totalExpenses,
+                                   IFNULL(SUM(t1.InvNet), 0.0) - IFNULL(SUM(t1.InvTotalCost), 0.0) - IFNULL(SUM(t2.TotalExpenses), 0.0) AS netProfit
                                FROM (
                                    SELECT InvDate FROM tblposmain
                                    UNION
