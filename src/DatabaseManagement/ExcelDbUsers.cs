@@ -179,7 +179,7 @@ namespace ValbeRio
 
                         // Get column headers from first row
                         var headers = range.Row(1).Cells().Select(c => c.Value.ToString().Trim()).ToList();
-                        if (!headers.All(h => IsSafeColumnName(h.Trim()))) return false;
+                        if (!headers.All(IsSafeColumnName)) return false;
 
                         // Start a transaction for better performance
                         using (var transaction = conn.BeginTransaction())
